@@ -1,0 +1,8 @@
+namespace Dorvedor.Models
+{
+    public class BaseError
+    {
+        public bool Status;
+        public string Message;
+    }
+}
