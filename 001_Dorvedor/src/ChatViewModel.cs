@@ -4,7 +4,7 @@ using System.Collections.ObjectModel;
 using Newtonsoft.Json;
 using System.Threading.Tasks;
 using Common;
-using Dorvedor.CloudModels.Properties;
+using static Dorvedor.CloudModels.Properties;
 using Dorvedor.CloudModels;
 
 namespace Dorvedor

@@ -19,6 +19,7 @@ namespace Dorvedor {
     Letter,
     ID,
     References,
-    ProofOfIncome
+    ProofOfIncome,
+    None
   }
 }
