@@ -8,7 +8,6 @@ using Android.Support.V7.Widget;
 using Android.Views;
 using Android.Widget;
 using Common;
-using Dorvedor.CloudModels.Events;
 using System.Linq;
 
 namespace Dorvedor.Droid
@@ -56,8 +55,8 @@ namespace Dorvedor.Droid
             Loader.Hide();
 
             // Several matches are possible; only the first one in list order is used for chat.
-            ApplicationToChat = ViewModel.Items.Where(s => s.Status == ViewModel.GetStatus(ApplicationsViewModel.ApplicationStatus.Approved)
-                                                    || s.Status == ViewModel.GetStatus(ApplicationsViewModel.ApplicationStatus.Active)
+            ApplicationToChat = ViewModel.Items.Where(s => s.Status == ViewModel.GetStatus(ApplicationsViewModel.ApplicationStatus.PaymentPending)
+                                                    || s.Status == ViewModel.GetStatus(ApplicationsViewModel.ApplicationStatus.PaymentVerified)
                                                     ).FirstOrDefault();
             if (ApplicationToChat != null)
             {
@@ -217,7 +216,7 @@ namespace Dorvedor.Droid
                     var appId = data.GetStringExtra("APPLICATION_ID");
 
                     // Dictionary.Add throws when the same application id has already been added.
-                    ApplicationsViewModel.CustomItemStatus.Add(appId, ViewModel.GetStatus(ApplicationsViewModel.ApplicationStatus.PendingPayment));
+                    ApplicationsViewModel.CustomItemStatus.Add(appId, ViewModel.GetStatus(ApplicationsViewModel.ApplicationStatus.CheckingPayment));
 
                     SnackMessage("Your payment is being checked", true, "Close");
 

@@ -7,9 +7,6 @@ using Android.Support.V7.Widget;
 using Android.Views;
 using Android.Widget;
 using Common;
-using Dorvedor.CloudModels.Events;
-using Dorvedor.Common;
-using Dorvedor.Common.Shared;
 
 namespace Dorvedor.Droid
 {
@@ -65,7 +62,7 @@ namespace Dorvedor.Droid
             {
                 ViewHolder.StatusTopTextView.Visibility = ViewStates.Visible;
 
-                if (viewModel.FirstForStatus[item.ApplicationId] == viewModel.GetStatus(ApplicationsViewModel.ApplicationStatus.Active))
+                if (viewModel.FirstForStatus[item.ApplicationId] == viewModel.GetStatus(ApplicationsViewModel.ApplicationStatus.PaymentVerified))
                 {
                     ViewHolder.StatusTopTextView.Text = "Active Applications";
                 }
@@ -88,7 +85,7 @@ namespace Dorvedor.Droid
             // disabled row.
             ViewHolder.ItemCardView.Alpha = 1;
             ViewHolder.SeparatorView.Alpha = 1;
-            if (item.Status != viewModel.GetStatus(ApplicationsViewModel.ApplicationStatus.Active))
+            if (item.Status != viewModel.GetStatus(ApplicationsViewModel.ApplicationStatus.PaymentVerified))
             {
                 ViewHolder.ItemCardView.CardElevation = 0;
                 ViewHolder.ItemCardView.Radius = 0;
@@ -118,7 +115,7 @@ namespace Dorvedor.Droid
             DateTime minimumAllowedDate = item.DateFrom.Date + tsmin;
             DateTime maximumAllowedDate = item.DateTo.Date + tsmax;
             // Shown only for Active applications not yet confirmed, within that window.
-            var confirmStay = !item.Stay && item.Status == viewModel.GetStatus(ApplicationsViewModel.ApplicationStatus.Active) && (now >= minimumAllowedDate && now <= maximumAllowedDate);
+            var confirmStay = !item.Stay && item.Status == viewModel.GetStatus(ApplicationsViewModel.ApplicationStatus.PaymentVerified) && (now >= minimumAllowedDate && now <= maximumAllowedDate);
 
             if (confirmStay)            
                 ViewHolder.ConfirmStayCardView.Visibility = ViewStates.Visible;            

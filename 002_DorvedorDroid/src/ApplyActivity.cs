@@ -105,12 +105,12 @@ namespace Dorvedor.Droid
 
                 // Received and Canceled allow only cancelling; OnBoarding also allows paying the
                 // deposit. Any other status shows preview only.
-                if (status == this.ViewModel.GetStatus(ApplicationsViewModel.ApplicationStatus.Received))
+                if (status == this.ViewModel.GetStatus(ApplicationsViewModel.ApplicationStatus.Requested))
                 {
                     CancelCardView.Visibility = ViewStates.Visible;
                     CancelCardView.Click += CancelCardView_Click; 
                 }
-                else if (status == this.ViewModel.GetStatus(ApplicationsViewModel.ApplicationStatus.OnBoarding))
+                else if (status == this.ViewModel.GetStatus(ApplicationsViewModel.ApplicationStatus.PaymentPending))
                 {
                     CancelCardView.Visibility = ViewStates.Visible;
                     CancelCardView.Click += CancelCardView_Click;
@@ -119,7 +119,7 @@ namespace Dorvedor.Droid
                     PayCardView.Click += PayCardView_Click;
 
                 }
-                else if (status == this.ViewModel.GetStatus(ApplicationsViewModel.ApplicationStatus.Canceled))
+                else if (status == this.ViewModel.GetStatus(ApplicationsViewModel.ApplicationStatus.PaymentVerified))
                 {
                     CancelCardView.Visibility = ViewStates.Visible;
                     CancelCardView.Click += CancelCardView_Click;
@@ -320,6 +320,8 @@ namespace Dorvedor.Droid
             if (resultCode == Result.Ok && requestCode == INTENT_DOWN_PAYMENT_ACTIVITY)
             {
                 var intent = new Intent();
+                intent.PutExtra("PAYMENT_CORRECT", true);
+                intent.PutExtra("APPLICATION_ID", ApplicationId);
      
                 this.SetResult(Result.Ok, (intent));
                 this.Finish();

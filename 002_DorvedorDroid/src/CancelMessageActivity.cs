@@ -4,7 +4,6 @@ using Android.OS;
 using Android.Widget;
 using Dorvedor.Droid;
 using Android.Content.PM;
-using Dorvedor.CloudModels.Properties;
 using Newtonsoft.Json;
 using Android.Support.V7.Widget;
 using Android.Views;

@@ -52,12 +52,12 @@ namespace Dorvedor.Droid
 
             LinearLayout ViewToShow = null;
 
-            if (Item.Type == ChatViewModel.MessageTypes.RECEIVED)
+            if (Item.Type == ChatViewModel.MessageTypes.Received)
             {
                 ViewToShow = vHolder.ReceivedLinearLayout;
                 vHolder.SendedLinearLayout.Visibility = ViewStates.Gone;
             }
-            else if (Item.Type == ChatViewModel.MessageTypes.SEND)
+            else if (Item.Type == ChatViewModel.MessageTypes.Sended)
             {
                 ViewToShow = vHolder.SendedLinearLayout;
                 vHolder.ReceivedLinearLayout.Visibility = ViewStates.Gone;

@@ -7,7 +7,6 @@ using Android.Content.PM;
 using Android.Views;
 using Android.Webkit;
 using Android.Widget;
-using Dorvedor.CloudModels.Properties;
 using Common;
 namespace Dorvedor.Droid
 {

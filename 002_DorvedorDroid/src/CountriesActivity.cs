@@ -10,7 +10,7 @@ using Android.Text;
 using Android.Views;
 using Android.Widget;
 using Common;
-using Dorvedor.CloudModels.Countries;
+using static Dorvedor.CloudModels.Countries;
 using Newtonsoft.Json;
 
 namespace Dorvedor.Droid

@@ -6,8 +6,6 @@ using Android.Support.V7.Widget;
 using Android.Content.PM;
 using EDMTDevBubbleViewBinding;
 using Newtonsoft.Json;
-using Dorvedor.CloudModels.Properties;
-using Dorvedor.CloudModels.Applications;
 using Android.Content;
 using Common;
 using Dorvedor.Droid;
@@ -292,7 +290,7 @@ namespace Dorvedor.Droid
             Loader.Hide();
         }
 
-        public async void OnSuccess(Token token)
+        public async void OnSuccess(Com.Stripe.Android.Model.Token token)
         {
             // en-GB forces a '.' decimal separator whatever the device locale, e.g. 1250.5 is sent
             // as "1250.5".

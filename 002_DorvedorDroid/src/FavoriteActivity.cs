@@ -9,8 +9,6 @@ using Android.Support.V7.Widget;
 using Android.Views;
 using Android.Widget;
 using Common;
-using Dorvedor.CloudModels.Events;
-using Dorvedor.Droid.GooglePlaces;
 
 namespace Dorvedor.Droid
 {

@@ -21,8 +21,6 @@ using Android.Views.Animations;
 using Android.Widget;
 
 using Dorvedor.Models;
-using Dorvedor.Droid.Adapters;
-using Dorvedor.Droid.Fragments;
 using Dorvedor.Droid.Helpers;
 using Plugin.CurrentActivity;
 using Android.Gms.Maps;
@@ -338,7 +336,7 @@ namespace Dorvedor.Droid
             MapActivity activity;
             List<Android.Support.V4.App.Fragment> fragments;
 
-            public PropertyTabsAdapter(MapActivity _activity, FragmentManager fm, string[] tabsName) : base(fm)
+            public PropertyTabsAdapter(MapActivity _activity, Android.Support.V4.App.FragmentManager fm, string[] tabsName) : base(fm)
             {
                 this.titles = tabsName;
                 this.activity = _activity;

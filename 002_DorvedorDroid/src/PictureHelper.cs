@@ -140,7 +140,7 @@ namespace Dorvedor.Droid
         public static async void OnActivityResult(IPictureHelper iPicture, int requestCode, int resultCode, Intent data)
         {
 
-            if (requestCode == 100 && resultCode == Android.App.Result.Ok && data != null)
+            if (requestCode == 100 && resultCode == (int)Android.App.Result.Ok && data != null)
             {
                 var pickedImages = data.GetParcelableArrayListExtra("ImagePickerImages");
                 var listOfImages = new List<ImagePickerCallback>();

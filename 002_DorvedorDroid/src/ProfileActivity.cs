@@ -73,7 +73,7 @@ namespace Dorvedor.Droid
         private void ChangePicTextView_Click(object sender, EventArgs e)
         {
             Intent intent = new Intent(this, typeof(ProfileEditActivity));
-            intent.PutExtra("JSON", JsonConvert.SerializeObject(new ProfileItem{ProfileField = ProfileField.Avatar}));
+            intent.PutExtra("JSON", JsonConvert.SerializeObject(new ProfileItem{ProfileField = ProfileField.Picture}));
             // The edit screen gets both the selected item and the whole profile, which its
             // fragment gets through NewInstance.
             intent.PutExtra("JSON_COMPLETE", JsonConvert.SerializeObject(ViewModel.ProfileInfo));

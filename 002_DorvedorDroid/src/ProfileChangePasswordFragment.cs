@@ -5,7 +5,6 @@ using Android.Support.V4.App;
 using Android.Views;
 using Android.Widget;
 using Dorvedor;
-using Dorvedor.Managers;
 using System.Threading.Tasks;
 using Plugin.CurrentActivity;
 using Common;

@@ -35,21 +35,21 @@ namespace Dorvedor.Droid
             // SignUp1Fragment, and a field missing from this map shows no fragment.
             indicators = new Dictionary<ProfileField, Type>()
             {
-                {ProfileField.Phone, typeof(SignUp4Fragment)},
-                {ProfileField.ChangePassword, typeof(ProfileChangePasswordFragment)},
-                {ProfileField.Name, typeof(SignUp1Fragment)},
-                {ProfileField.Surname,typeof(SignUp1Fragment)},
-                {ProfileField.Username, typeof(SignUp1Fragment)},
+                {ProfileField.MobilePhone, typeof(SignUp4Fragment)},
+                {ProfileField.Password, typeof(ProfileChangePasswordFragment)},
+                {ProfileField.Birthdate, typeof(SignUp1Fragment)},
+                {ProfileField.Program,typeof(SignUp1Fragment)},
+                {ProfileField.University, typeof(SignUp1Fragment)},
                 {ProfileField.Email, typeof(SignUp1Fragment)},
-                {ProfileField.Property, typeof(SignUp1Fragment)},
-                {ProfileField.Address,typeof(SignUp1Fragment)},
-                {ProfileField.TenantDescription, typeof(SignUp2Fragment)},
-                {ProfileField.Job,typeof(SignUp3Fragment)},
-                {ProfileField.Avatar,typeof(SignUp5Fragment)},
-                {ProfileField.Passport,typeof(SignUp6Fragment)},
-                {ProfileField.PreferredLocations,typeof(SignUp7Fragment)},
-                {ProfileField.LandlordId,typeof(SignUp8Fragment)},
-                {ProfileField.ProofOfIncome,typeof(SignUp9Fragment)}
+                {ProfileField.Nationality, typeof(SignUp1Fragment)},
+                {ProfileField.Budget,typeof(SignUp1Fragment)},
+                {ProfileField.Bio, typeof(SignUp2Fragment)},
+                {ProfileField.DesireDates,typeof(SignUp3Fragment)},
+                {ProfileField.Picture,typeof(SignUp5Fragment)},
+                {ProfileField.Letter,typeof(SignUp6Fragment)},
+                {ProfileField.ID,typeof(SignUp7Fragment)},
+                {ProfileField.ProofOfIncome,typeof(SignUp8Fragment)},
+                {ProfileField.References,typeof(SignUp9Fragment)}
             };
 
             json = this.Intent.GetStringExtra("JSON");

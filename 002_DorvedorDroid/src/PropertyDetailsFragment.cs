@@ -5,7 +5,6 @@ using Android.Support.V7.Widget;
 using Android.Views;
 using Android.Widget;
 using Common;
-using Dorvedor.CloudModels.OnSpotCheck;
 using Plugin.CurrentActivity;
 
 namespace Dorvedor.Droid

@@ -11,7 +11,6 @@ using Android.Support.V7.App;
 using Android.Views;
 using Android.Widget;
 using Com.Gordonwong.Materialsheetfab;
-using Dorvedor.ViewModels;
 using Android.Support.V7.Widget;
 
 using Android.Support.Design.Widget;
@@ -22,10 +21,9 @@ using UniversalImageLoader.Core;
 using Newtonsoft.Json;
 using Plugin.Media;
 using Com.Stripe;
-using Dorvedor.Utils;
 using Android.Support.V4.Content;
 using Android.Provider;
-using Dorvedor.CloudModels.Countries;
+using static Dorvedor.CloudModels.Countries;
 using static Android.Views.View;
 
 namespace Dorvedor.Droid
@@ -266,14 +264,14 @@ namespace Dorvedor.Droid
         {
             // The two references are sent in screen order, first then second, with the phone code
             // including its "+".
-            CanContinue = await ViewModel.ValidateAndSendStep9(new Dorvedor.CloudModels.ReferencesInfo
+            CanContinue = await ViewModel.ValidateAndSendStep9(new ReferencesInfo
             {
                 FullName = FullNameEditText.Text,
                 Phone = PhoneEditText.Text,
                 PhoneCode = PhoneCodeTextView.Text,
                 Relationship = RelationshipEditText.Text
             },
-                new Dorvedor.CloudModels.ReferencesInfo
+                new ReferencesInfo
                 {
                     FullName = FullName2EditText.Text,
                     Phone = Phone2EditText.Text,

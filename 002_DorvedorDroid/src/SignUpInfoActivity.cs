@@ -9,14 +9,13 @@ using Android.Widget;
 using Dorvedor.Droid;
 using Common;
 using Common.Helpers;
-using Dorvedor.CloudModels.Countries;
+using static Dorvedor.CloudModels.Countries;
 using Android.Support.V7.Widget;
 using Android.Graphics;
 using Android.Graphics.Drawables;
 using UniversalImageLoader.Core;
 using UniversalImageLoader.Core.Listener;
 using Android.Support.V4.View;
-using Dorvedor.Droid.Adapters;
 using Android.Views.Animations;
 using Android.Transitions;
 using System.Collections.Generic;
@@ -37,12 +36,6 @@ using Newtonsoft.Json.Converters;
 using Android.Runtime;
 using Android.Support.V7.App;
 using ContactsPreviewLayout;
-using Dorvedor.Apis.Client.Contracts;
-using Common.ApiClients.Models;
-using Dorvedor.Apis;
-using Dorvedor.Apis.Client;
-using Dorvedor.Apis.Client.Requests;
-using Common.ApiClients;
 
 namespace Dorvedor.Droid {
     [Activity(Label = "SignUpInfoActivity", ScreenOrientation = Android.Content.PM.ScreenOrientation.Portrait, WindowSoftInputMode = SoftInput.AdjustResize)]

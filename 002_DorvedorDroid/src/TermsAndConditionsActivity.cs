@@ -5,7 +5,6 @@ using Android.Widget;
 using Common;
 using EDMTDevBubbleViewBinding;
 using Newtonsoft.Json;
-using Dorvedor.CloudModels.Properties;
 using Dorvedor.Droid;
 using Android.Content.PM;
 using Android.Views;

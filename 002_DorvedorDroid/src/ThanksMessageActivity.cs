@@ -7,7 +7,6 @@ using Android.Support.V7.Widget;
 using Android.Util;
 using Android.Views;
 using Common;
-using Dorvedor.Droid.Properties;
 
 namespace Dorvedor.Droid
 {
