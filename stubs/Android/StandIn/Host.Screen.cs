@@ -14,6 +14,14 @@ using Android.Widget;
 
 namespace AndroidStandIn
 {
+    /// <summary>A user action the screen does not allow (no such view, a disabled one, no dialog...): not an app crash.</summary>
+    public sealed class RefusedException : InvalidOperationException
+    {
+        public RefusedException(string message) : base(message)
+        {
+        }
+    }
+
     public static partial class Host
     {
         /// <summary>Describe shows at most this many items of a list (TapItem reaches them all).</summary>
@@ -25,8 +33,12 @@ namespace AndroidStandIn
         /// </summary>
         public static View Find(string idName, int index = 0)
         {
-            return Run(() => Shown().Where(v => IdName(v.Id) == idName).Skip(index).FirstOrDefault())
-                ?? throw new InvalidOperationException("no view '" + idName + "'" + (index > 0 ? " #" + index : "") + " on screen in " + Activity?.GetType().Name);
+            return Run(() =>
+            {
+                UiThread.Current.LayoutIfRequested();
+                return Shown().Where(v => IdName(v.Id) == idName).Skip(index).FirstOrDefault();
+            })
+                ?? throw new RefusedException("no view '" + idName + "'" + (index > 0 ? " #" + index : "") + " on screen in " + Activity?.GetType().Name);
         }
 
         /// <summary>Clicks the view (PerformClick), as a tap does; a disabled view takes no tap.</summary>
@@ -37,7 +49,7 @@ namespace AndroidStandIn
             Run(() =>
             {
                 if (!view.PerformClick())
-                    throw new InvalidOperationException("'" + idName + "' has no click listener");
+                    throw new RefusedException("'" + idName + "' has no click listener");
             });
         }
 
@@ -45,7 +57,7 @@ namespace AndroidStandIn
         public static void Type(string idName, string text, int index = 0)
         {
             var field = Enabled(Find(idName, index), idName) as TextView
-                ?? throw new InvalidOperationException("'" + idName + "' is no text field");
+                ?? throw new RefusedException("'" + idName + "' is no text field");
             BeginAction();
             Run(() =>
             {
@@ -60,7 +72,7 @@ namespace AndroidStandIn
         public static void EditorAction(string idName, ImeAction action = ImeAction.Done, int index = 0)
         {
             var field = Find(idName, index) as TextView
-                ?? throw new InvalidOperationException("'" + idName + "' is no text field");
+                ?? throw new RefusedException("'" + idName + "' is no text field");
             BeginAction();
             Run(() => field.OnEditorAction(action));
         }
@@ -86,11 +98,11 @@ namespace AndroidStandIn
                         break;
                     case ViewPager pager:
                         if (!pager.OnTouchEvent(null))
-                            throw new InvalidOperationException("'" + idName + "' takes no swipes");
+                            throw new RefusedException("'" + idName + "' takes no swipes");
                         pager.CurrentItem = position;
                         break;
                     default:
-                        throw new InvalidOperationException("'" + idName + "' is no list, tab bar or pager");
+                        throw new RefusedException("'" + idName + "' is no list, tab bar or pager");
                 }
             });
         }
@@ -98,19 +110,19 @@ namespace AndroidStandIn
         /// <summary>Presses a button of the top dialog, by its text or as positive / negative / neutral.</summary>
         public static void PressDialogButton(string button)
         {
-            var dialog = Dialog as AlertDialog ?? throw new InvalidOperationException("no dialog with buttons is shown");
+            var dialog = Dialog as AlertDialog ?? throw new RefusedException("no dialog with buttons is shown");
             BeginAction();
             Run(() =>
             {
                 if (!dialog.Press(button))
-                    throw new InvalidOperationException("the dialog has no button '" + button + "'; it has: " + string.Join(", ", dialog.Buttons.Select(b => b.text)));
+                    throw new RefusedException("the dialog has no button '" + button + "'; it has: " + string.Join(", ", dialog.Buttons.Select(b => b.text)));
             });
         }
 
         /// <summary>Sets the date of the shown date picker dialog and presses OK.</summary>
         public static void PickDate(DateTime date)
         {
-            var dialog = Dialog as DatePickerDialog ?? throw new InvalidOperationException("no date picker is shown");
+            var dialog = Dialog as DatePickerDialog ?? throw new RefusedException("no date picker is shown");
             BeginAction();
             Run(() =>
             {
@@ -124,7 +136,7 @@ namespace AndroidStandIn
         {
             var bar = Snackbar;
             if (bar?.ActionText == null)
-                throw new InvalidOperationException("no snackbar with an action is shown");
+                throw new RefusedException("no snackbar with an action is shown");
             BeginAction();
             Run(() => bar.PerformAction());
         }
@@ -133,7 +145,7 @@ namespace AndroidStandIn
         public static void Back()
         {
             var dialog = Dialog;
-            var activity = Activity ?? throw new InvalidOperationException("no activity is running");
+            var activity = Activity ?? throw new RefusedException("no activity is running");
             BeginAction();
             Run(() =>
             {
@@ -154,6 +166,7 @@ namespace AndroidStandIn
         {
             return Run(() =>
             {
+                UiThread.Current.LayoutIfRequested();
                 var text = new StringBuilder();
                 var activity = Activity;
                 text.AppendLine(activity == null ? "(no activity)" : activity.GetType().Name);
@@ -300,13 +313,13 @@ namespace AndroidStandIn
 
         static View Child(ViewGroup group, int position, string idName)
         {
-            return group.GetChildAt(position) ?? throw new InvalidOperationException("'" + idName + "' has no item " + position + " (it has " + group.ChildCount + ")");
+            return group.GetChildAt(position) ?? throw new RefusedException("'" + idName + "' has no item " + position + " (it has " + group.ChildCount + ")");
         }
 
         static View Enabled(View view, string idName)
         {
             if (!view.Enabled)
-                throw new InvalidOperationException("'" + idName + "' is disabled");
+                throw new RefusedException("'" + idName + "' is disabled");
             return view;
         }
     }

@@ -131,7 +131,8 @@ namespace AndroidStandIn
                     catch (Exception e)
                     {
                         error = ExceptionDispatchInfo.Capture(e);
-                        UiThread.Current.Crash = e;
+                        if (!(e is RefusedException))
+                            UiThread.Current.Crash = e;
                     }
                     finally
                     {
@@ -166,13 +167,19 @@ namespace AndroidStandIn
             return false;
         }
 
-        /// <summary>No work item waits in the thread pool and none runs but the caller's own.</summary>
+        static long completed = -1;
+
+        /// <summary>
+        /// No work item waits in the thread pool, and none runs but the caller's own, or none has
+        /// finished since the last look (a thread that blocks for good, as a test runner's reader does, is no work).
+        /// </summary>
         static bool PoolIdle()
         {
             ThreadPool.GetMaxThreads(out int maxWorkers, out _);
             ThreadPool.GetAvailableThreads(out int availableWorkers, out _);
             int own = Thread.CurrentThread.IsThreadPoolThread ? 1 : 0;
-            return ThreadPool.PendingWorkItemCount == 0 && maxWorkers - availableWorkers <= own;
+            long done = ThreadPool.CompletedWorkItemCount, before = Interlocked.Exchange(ref completed, done);
+            return ThreadPool.PendingWorkItemCount == 0 && (maxWorkers - availableWorkers <= own || done == before);
         }
 
         internal static void Record(Toast toast)

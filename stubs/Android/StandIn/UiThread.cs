@@ -97,7 +97,19 @@ namespace AndroidStandIn
             }
         }
 
-        /// <summary>True when nothing is queued or running and no async-void method or HTTP request is pending.</summary>
+        /// <summary>On the UI thread: runs a due layout pass now (what the user sees is laid out).</summary>
+        public void LayoutIfRequested()
+        {
+            lock (queue)
+            {
+                if (traversalRequested == 0)
+                    return;
+                traversalRequested = 0;
+            }
+            Host.Traverse();
+        }
+
+        /// <summary>True when nothing is queued or running, no layout pass is due, and no async-void method or HTTP request is pending.</summary>
         public bool Idle
         {
             get

@@ -1,4 +1,4 @@
-// Stand-in for Android.Support.V4.App (Xamarin.Android.Support.Fragment): Fragment, FragmentActivity, FragmentManager, FragmentTransaction.
+// Stand-in for Android.Support.V4.App (Xamarin.Android.Support.Fragment): Fragment, FragmentActivity, FragmentManager, FragmentTransaction, ActivityCompat.
 using System;
 using System.Collections.Generic;
 using System.Linq;

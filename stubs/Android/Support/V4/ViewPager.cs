@@ -146,6 +146,12 @@ namespace Android.Support.V4.View
             this.transformer = transformer;
         }
 
+        /// <summary>A pager takes swipes (NonSwipeViewPager refuses them).</summary>
+        public override bool OnTouchEvent(MotionEvent e)
+        {
+            return true;
+        }
+
         internal override void OnStandInLayout()
         {
             if (laidOut || adapter == null)
