@@ -712,7 +712,7 @@ namespace Dorvedor.Droid {
                 // The stored code has no plus sign, so one is added for display.
                 PhoneCodeTextView.Text = string.IsNullOrEmpty(CompleteInfo.PhoneCode) || CompleteInfo.PhoneCode == "0" ? "" : $"+{CompleteInfo.PhoneCode}";
 
-                var countryInfo = string.IsNullOrEmpty(CompleteInfo.PhoneCode) ? null : ViewModel.GetCountryByPhoneCode(CompleteInfo.PhoneCode);
+                var countryInfo = ViewModel.GetCountryByPhoneCode(CompleteInfo.PhoneCode);
 
                 if(countryInfo != null && !string.IsNullOrEmpty(countryInfo.dialing_code))
                     countryCode = countryInfo.a2_iso;
