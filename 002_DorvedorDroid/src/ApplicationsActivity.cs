@@ -166,7 +166,7 @@ namespace Dorvedor.Droid
             applyIntent.PutExtra("FINAL_PRICE", item.Contract.Service.Total);
             applyIntent.PutExtra("STATUS", item.Status);
             applyIntent.PutExtra("APPLICATION_ID", item.ApplicationId);
-            applyIntent.SetFlags(ActivityFlags.ClearTop | ActivityFlags.NewTask);
+            applyIntent.SetFlags(ActivityFlags.ClearTop);
 
             // The result returns in OnActivityResult with the "CANCEL_CORRECT" or
             // "PAYMENT_CORRECT" flags.
