@@ -304,6 +304,7 @@ namespace Dorvedor
                         list.Add(item);
                     }
                 }
+                FirstForStatus.Clear();
                 OrderStatus(list);
                 // Items is replaced with a new collection rather than refilled, so views bound to
                 // the old instance must rebind to see the order.
