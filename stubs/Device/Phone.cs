@@ -67,7 +67,7 @@ namespace Device
         }
 
         /// <summary>
-        /// The screen once the app has settled, with the map's pins and circle and the share sheet when shown.
+        /// The screen once the app has settled, with the map's visible pins (icon and size), circle and camera and the share sheet when shown.
         /// </summary>
         public static string Screen()
         {
@@ -78,14 +78,17 @@ namespace Device
             {
                 Host.Run(() =>
                 {
-                    foreach (var marker in map.StandInMarkers)
+                    foreach (var marker in map.StandInMarkers.Where(m => m.Visible))
                     {
-                        text.AppendLine($"pin \"{marker.Title}\" {marker.Position.Latitude:0.####},{marker.Position.Longitude:0.####} {marker.StandInIcon?.StandInBitmap}");
+                        var icon = marker.StandInIcon?.StandInBitmap;
+                        text.AppendLine($"pin \"{marker.Title}\" {marker.Position.Latitude:0.####},{marker.Position.Longitude:0.####} {icon} {icon?.Width}x{icon?.Height}");
                     }
                     foreach (var circle in map.StandInCircles)
                     {
                         text.AppendLine($"circle {circle.Center.Latitude:0.####},{circle.Center.Longitude:0.####} radius {circle.Radius} m");
                     }
+                    var camera = map.CameraPosition;
+                    text.AppendLine($"camera {camera.Target.Latitude:0.####},{camera.Target.Longitude:0.####} zoom {camera.Zoom:0.#}");
                 });
             }
             var share = Bindings.LastShare;

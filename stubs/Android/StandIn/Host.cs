@@ -168,10 +168,11 @@ namespace AndroidStandIn
         }
 
         static long completed = -1;
+        static long workerTicks = -1;
 
         /// <summary>
         /// No work item waits in the thread pool, and none runs but the caller's own, or none has
-        /// finished since the last look (a thread that blocks for good, as a test runner's reader does, is no work).
+        /// finished nor computed since the last look (a thread that blocks for good, as a test runner's reader does, is no work).
         /// </summary>
         static bool PoolIdle()
         {
@@ -179,7 +180,35 @@ namespace AndroidStandIn
             ThreadPool.GetAvailableThreads(out int availableWorkers, out _);
             int own = Thread.CurrentThread.IsThreadPoolThread ? 1 : 0;
             long done = ThreadPool.CompletedWorkItemCount, before = Interlocked.Exchange(ref completed, done);
-            return ThreadPool.PendingWorkItemCount == 0 && (maxWorkers - availableWorkers <= own || done == before);
+            long ticks = WorkerTicks(), ticksBefore = Interlocked.Exchange(ref workerTicks, ticks);
+            return ThreadPool.PendingWorkItemCount == 0 && (maxWorkers - availableWorkers <= own || done == before && ticks == ticksBefore);
+        }
+
+        /// <summary>
+        /// The processor time (in clock ticks) used so far by the pool's worker threads but the caller's, as Linux's
+        /// /proc tells it; 0 where there is none.
+        /// </summary>
+        static long WorkerTicks()
+        {
+            if (!Directory.Exists("/proc/thread-self"))
+                return 0;
+            string self = Path.GetFileName(new DirectoryInfo("/proc/thread-self").LinkTarget);
+            long sum = 0;
+            foreach (string task in Directory.EnumerateDirectories("/proc/self/task"))
+            {
+                try
+                {
+                    if (Path.GetFileName(task) == self || File.ReadAllText(task + "/comm").TrimEnd() != ".NET TP Worker")
+                        continue;
+                    string stat = File.ReadAllText(task + "/stat");
+                    string[] fields = stat.Substring(stat.LastIndexOf(')') + 2).Split(' ');
+                    sum += long.Parse(fields[11]) + long.Parse(fields[12]);
+                }
+                catch (IOException)
+                {
+                }
+            }
+            return sum;
         }
 
         internal static void Record(Toast toast)
