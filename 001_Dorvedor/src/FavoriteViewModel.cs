@@ -151,8 +151,7 @@ namespace Dorvedor
             }
             catch (Exception e)
             {
-                // A thrown error here is reported through OnAddFail, not OnRemoveFail.
-                ViewListener.OnAddFail();
+                ViewListener.OnRemoveFail();
             }
 
         }

@@ -222,7 +222,7 @@ namespace Dorvedor.Droid
         /// </summary>
         void FavoriteViewModel.IViewListener.OnAddFail()
         {
-            SetFavoriteEnable();
+            SetFavoriteDisabled();
             SnackMessage("Favourite could not be added", true, "Close");
         }
 
@@ -234,7 +234,7 @@ namespace Dorvedor.Droid
 
         void FavoriteViewModel.IViewListener.OnRemoveFail()
         {
-            SetFavoriteDisabled();
+            SetFavoriteEnable();
             SnackMessage("Favourite could not be removed", true, "Close");
         }
 
@@ -526,7 +526,6 @@ namespace Dorvedor.Droid
             FilterCardView.Click += (e, s) =>
             {
                 var intent = new Intent(this, typeof(SearchFilterActivity));
-                intent.SetFlags(ActivityFlags.ClearTask | ActivityFlags.NewTask);
                 StartActivityForResult(intent, INTENT_SEARCH_FILTER_ACTIVITY);
             };
         }
@@ -949,12 +948,12 @@ namespace Dorvedor.Droid
 
         #endregion
         /// <summary>
-        /// The ID must match a key in MarkersDic. A favourite whose property is not on the map gets
-        /// a message instead.
+        /// The ID must match a key in MarkersDic. A favourite whose property is not on the map, or
+        /// whose pin the filters hide, gets a message instead.
         /// </summary>
         private void FavoriteClicked(string ID)
         {
-            if (MarkersDic.ContainsKey(ID))
+            if (MarkersDic.ContainsKey(ID) && MarkersDic[ID].Visible)
             {
                 drawerLayout.CloseDrawer((int)GravityFlags.Right);
                 var marker = MarkersDic[ID];
