@@ -138,7 +138,7 @@ namespace Dorvedor.Tests
             string email = SignUpOnPhone();
             for (int step = 1; step <= 9; step++)
                 Do("tap ToolbarSkipTextView");
-            Assert.Contains("flag/MX.png", Do("tap UserImageCardView", "tap ProfileCardView", "item profileRecyclerView 1"));
+            Assert.Contains("#phoneCodeTextView \"\"", Do("tap UserImageCardView", "tap ProfileCardView", "item profileRecyclerView 1"));
 
             string list = Do("tap btnCountryCode");
             Assert.StartsWith("CountriesActivity", list);
