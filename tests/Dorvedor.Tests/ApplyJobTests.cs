@@ -29,28 +29,11 @@ namespace Dorvedor.Tests
         static async Task<Session> OnTheMap()
         {
             var s = new Session(URL.DefaultURL) { Email = $"a6{Guid.NewGuid():N}@test.example" };
-            Phone.Start(NewDataDir());
-            Do(new[] { "type SignupEmailEditText " + s.Email, "type SignupNameEditText Ana", "type SignupSurnameEditText Ruiz",
-                "type SignupPasswordEditText password123", "tap SignupCardView" }.Concat(Enumerable.Repeat("tap ToolbarSkipTextView", 9)).ToArray());
+            SignUpOnPhone(s.Email);
+            Do(Enumerable.Repeat("tap ToolbarSkipTextView", 9).ToArray());
             s.Vm(new LoginViewModel(s) { User = s.Email, Password = "password123" }).OnLoginClick();
             Assert.Equal("OnLoginSuccess", await s.Next("OnLogin"));
             return s;
-        }
-
-        /// <summary>
-        /// Saves profile steps 1 to 9, which the server wants before an application.
-        /// </summary>
-        static async Task CompleteProfile(Session s)
-        {
-            var vm = s.Vm(new ProfileViewModel(s));
-            string file = Convert.ToBase64String(Encoding.UTF8.GetBytes("scan"));
-            Assert.True(await vm.ValidateAndSendStep1("University of Toronto", "Bachelor's", "Mexican", 1500, new DateTime(2001, 4, 23))
-                && await vm.ValidateAndSendStep2("Quiet student.") && await vm.ValidateAndSendStep3(DateTime.Today.AddMonths(1), DateTime.Today.AddMonths(9))
-                && await vm.ValidateAndSendStep4("+52", "5512345678") && await vm.ValidateAndSendStep5(file, ".jpg")
-                && await vm.ValidateAndSendStep6(file, ".pdf") && await vm.ValidateAndSendStep7(file, ".png")
-                && await vm.ValidateAndSendStep8(new ProfileStep8 { pics = new List<ProfileStep8Pics> { new ProfileStep8Pics { pic = file, type = "jpg" } } })
-                && await vm.ValidateAndSendStep9(new ReferencesInfo { FullName = "Luis Ortega", Phone = "4165550101", PhoneCode = "+1", Relationship = "Employer" },
-                    new ReferencesInfo { FullName = "Rosa Ruiz", Phone = "5512340000", PhoneCode = "+52", Relationship = "Family" }));
         }
 
         static readonly string[] Inbox = { "tap UserImageCardView", "tap VisitedCardView" };
@@ -62,7 +45,7 @@ namespace Dorvedor.Tests
         static async Task<string[]> Applied(params (string Listing, string Status)[] applications)
         {
             var s = await OnTheMap();
-            await CompleteProfile(s);
+            await CoreJobTests.CompleteProfile(s);
             var vm = s.Vm(new ApplicationsViewModel(s));
             var ids = new List<string>();
             foreach (var (listing, status) in applications)
@@ -105,7 +88,7 @@ namespace Dorvedor.Tests
             Assert.StartsWith("ProfileActivity", profile);
             Assert.Contains("\"Before applying you must complete your profile\"", profile);
 
-            await CompleteProfile(s);
+            await CoreJobTests.CompleteProfile(s);
             Assert.Contains("#acceptedView", Do("back", "tap contractCardView"));
             string map = Do("tap doneCardView");
             Assert.StartsWith("MapActivity", map);

@@ -33,7 +33,7 @@ namespace Dorvedor.Tests
         /// <summary>
         /// Steps 1 to 9 of the profile, as the sign-up screens send them.
         /// </summary>
-        static async Task CompleteProfile(Session s)
+        internal static async Task CompleteProfile(Session s)
         {
             var vm = s.Vm(new ProfileViewModel(s));
             string file = Convert.ToBase64String(Encoding.UTF8.GetBytes("scan"));

@@ -36,6 +36,18 @@ namespace Dorvedor.Tests
         }
 
         /// <summary>
+        /// A fresh phone on which a new tenant with this email has signed up; gives the first sign-up step.
+        /// </summary>
+        public static string SignUpOnPhone(string email)
+        {
+            Device.Phone.Start(NewDataDir());
+            string step = Do("type SignupEmailEditText " + email, "type SignupNameEditText Ana", "type SignupSurnameEditText Ruiz",
+                "type SignupPasswordEditText password123", "tap SignupCardView");
+            Assert.Contains("#dobTextView", step);
+            return step;
+        }
+
+        /// <summary>
         /// Carries out the device commands in turn and gives the last screen; the app must not crash.
         /// </summary>
         public static string Do(params string[] commands)

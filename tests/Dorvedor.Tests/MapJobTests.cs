@@ -21,9 +21,7 @@ namespace Dorvedor.Tests
         /// </summary>
         static string SignedUp(string email)
         {
-            Phone.Start(NewDataDir());
-            Do("type SignupEmailEditText " + email, "type SignupNameEditText Ana", "type SignupSurnameEditText Ruiz",
-                "type SignupPasswordEditText password123", "tap SignupCardView");
+            SignUpOnPhone(email);
             return Do(Enumerable.Repeat("tap ToolbarSkipTextView", 9).ToArray());
         }
 

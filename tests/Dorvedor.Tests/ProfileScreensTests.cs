@@ -25,9 +25,7 @@ namespace Dorvedor.Tests
         static string SignUpOnPhone()
         {
             string email = $"p{Guid.NewGuid():N}@test.example";
-            Device.Phone.Start(NewDataDir());
-            Assert.Contains("#dobTextView", Do("type SignupEmailEditText " + email, "type SignupNameEditText Ana",
-                "type SignupSurnameEditText Ruiz", "type SignupPasswordEditText " + Password, "tap SignupCardView"));
+            DeviceFixture.SignUpOnPhone(email);
             return email;
         }
 
