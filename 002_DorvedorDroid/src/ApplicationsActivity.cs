@@ -22,7 +22,7 @@ namespace Dorvedor.Droid
         ApplicationsAdapter adapter { set; get; }
         ApplicationsViewModel ViewModel { set; get; }
         /// <summary>
-        /// The first Approved or Active application; the chat button opens the chat for this one.
+        /// The first PaymentPending or PaymentVerified application; the chat button opens the chat for this one.
         /// </summary>
         ApplicationItem ApplicationToChat;
 

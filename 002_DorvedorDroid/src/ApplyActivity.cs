@@ -103,8 +103,8 @@ namespace Dorvedor.Droid
                 PreviewCardView.Visibility = ViewStates.Visible;
                 PreviewCardView.Click += PreviewCardView_Click;
 
-                // Received and Canceled allow only cancelling; OnBoarding also allows paying the
-                // deposit. Any other status shows preview only.
+                // Requested and PaymentVerified allow only cancelling; PaymentPending also allows
+                // paying the deposit. Any other status shows preview only.
                 if (status == this.ViewModel.GetStatus(ApplicationsViewModel.ApplicationStatus.Requested))
                 {
                     CancelCardView.Visibility = ViewStates.Visible;
