@@ -45,15 +45,9 @@ namespace Dorvedor.Droid
             TokenListener = new TokenListener { PackageName = PackageName, VersionName = VersionName };
             UserInfo = GetUserInfo();
 
-            var backCardView = FindViewById<CardView>(Resource.Id.ToolbarBackCardView);
-            if (backCardView != null)
-                BackButton(true, backCardView, true);
-            var skipTextView = FindViewById<TextView>(Resource.Id.ToolbarSkipTextView);
-            if (skipTextView != null)
-                SkipButton(false, skipTextView);
-            var secondaryCardView = FindViewById<CardView>(Resource.Id.ToolbarSecondaryCardView);
-            if (secondaryCardView != null)
-                SecondaryButton(false, secondaryCardView, FindViewById<ImageView>(Resource.Id.ToolbarSecondaryImageView));
+            BackButton(true);
+            SkipButton(false);
+            SecondaryButton(false);
         }
 
         /// <summary>

@@ -51,8 +51,8 @@ namespace Device
                     case "dialog": Host.PressDialogButton(line.Trim().Substring(7)); break;
                     case "snack": Host.SnackbarAction(); break;
                     case "marker": Bindings.ClickMarker(line.Trim().Substring(7)); break;
-                    case "mapclick": Bindings.ClickMap(Number(1), double.Parse(Arg(2), CultureInfo.InvariantCulture)); break;
-                    case "location": Bindings.SetLocation(Number(1), double.Parse(Arg(2), CultureInfo.InvariantCulture)); break;
+                    case "mapclick": Bindings.ClickMap(Number(1), Number(2)); break;
+                    case "location": Bindings.SetLocation(Number(1), Number(2)); break;
                     case "picture": Bindings.PictureFile = Path.GetFullPath(Arg(1)); break;
                     case "back": Host.Back(); break;
                     default: return "unknown command; commands: " + Commands;
@@ -60,7 +60,6 @@ namespace Device
             }
             catch (Exception e) when (e is InvalidOperationException || e is ArgumentException || e is FormatException)
             {
-                Host.Settle();
                 return e.Message + Environment.NewLine + Screen();
             }
             return Screen();

@@ -84,19 +84,5 @@ namespace AndroidStandIn
         }
     }
 
-    internal sealed class Place
-    {
-        public Place(string name, double latitude, double longitude)
-        {
-            Name = name;
-            Latitude = latitude;
-            Longitude = longitude;
-        }
-
-        public string Name { get; }
-
-        public double Latitude { get; }
-
-        public double Longitude { get; }
-    }
+    internal sealed record Place(string Name, double Latitude, double Longitude);
 }

@@ -101,15 +101,5 @@ namespace AndroidStandIn
                 return doc;
             }
         }
-
-        /// <summary>Resolves "@string/x" through values/strings.xml; other text is returned as is.</summary>
-        public string Text(string value)
-        {
-            if (value == null || !value.StartsWith("@string/"))
-                return value;
-            string name = value.Substring("@string/".Length);
-            var strings = Xml("values", "strings");
-            return strings?.Root?.Elements("string").FirstOrDefault(e => (string)e.Attribute("name") == name)?.Value ?? value;
-        }
     }
 }

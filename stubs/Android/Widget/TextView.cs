@@ -70,8 +70,8 @@ namespace Android.Widget
         {
             string value = attrs.Value("text");
             if (value != null)
-                text = table.Text(value);
-            Hint = table.Text(attrs.Value("hint"));
+                text = value;
+            Hint = attrs.Value("hint");
         }
 
         public class EditorActionEventArgs : EventArgs
