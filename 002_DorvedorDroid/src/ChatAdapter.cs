@@ -63,7 +63,7 @@ namespace Dorvedor.Droid
                 vHolder.ReceivedLinearLayout.Visibility = ViewStates.Gone;
             }
 
-            // Assumes every item is RECEIVED or SEND; any other type leaves ViewToShow null and
+            // Assumes every item is Received or Sended; any other type leaves ViewToShow null and
             // this line throws.
             ViewToShow.Visibility = ViewStates.Visible;
 

@@ -13,7 +13,8 @@ namespace Dorvedor.Droid
     /// Launcher. With a stored token it goes straight on; otherwise it offers log in, guest and sign
     /// up. A user goes on to the sign-up steps until they are complete, then to the map; a guest goes
     /// straight to the map. It shows its form again when the map logs out or the steps are left
-    /// from the first one.
+    /// from the first one, and also when the steps finish: they open the map themselves and return
+    /// Canceled, so the form stands under that map.
     /// </summary>
     [Activity(Label = "Dorvedor", MainLauncher = true, ScreenOrientation = ScreenOrientation.Portrait)]
     public class LoginActivity : BaseActivity, LoginViewModel.IViewListener, SignupViewModel.IViewListener
@@ -81,8 +82,9 @@ namespace Dorvedor.Droid
         }
 
         /// <summary>
-        /// The map reports Ok on log out and the steps report Canceled when left from the first one;
-        /// any other return (the map closed with back) closes the app.
+        /// The map reports Ok on log out. The steps report Canceled both when left from the first one
+        /// and when they finish, having opened the map themselves; either way the form shows again.
+        /// Any other return (the map closed with back) closes the app.
         /// </summary>
         protected override void OnActivityResult(int requestCode, [GeneratedEnum] Result resultCode, Intent data)
         {

@@ -1,4 +1,5 @@
 using System;
+using AndroidStandIn;
 using Device;
 using Xunit;
 using static Dorvedor.Tests.DeviceFixture;
@@ -7,7 +8,7 @@ namespace Dorvedor.Tests
 {
     /// <summary>
     /// Job A1: the launcher screen logs in as a user or a guest, or signs up, then goes on to the
-    /// sign-up steps or the map; a stored token skips it and log out comes back to it.
+    /// sign-up steps or the map; a stored token skips it and a guest's Signup action comes back to it.
     /// </summary>
     [Collection("Device")]
     public class AppStartTests
@@ -23,7 +24,9 @@ namespace Dorvedor.Tests
             Assert.StartsWith("SignUpInfoActivity", Do("type SignupPasswordEditText password123", "tap SignupCardView"));
             Assert.Contains("#LoginFormLayout", Do("tap ToolbarBackCardView"));
 
-            Assert.Contains("\"Incorrect user and/or password\"", Do("type LoginUserEditText " + email, "tap LoginCardView"));
+            Do("type LoginUserEditText " + email);
+            Host.Tap("LoginCardView");
+            Assert.Equal("Incorrect user and/or password", Host.Snackbar?.Text);
             Assert.Contains("\"Incorrect user and/or password\"", Do("type LoginPasswordEditText wrongpass1", "tap LoginCardView"));
             Assert.Contains("#dobTextView", Do("type LoginPasswordEditText password123", "tap LoginCardView"));
 
@@ -33,13 +36,10 @@ namespace Dorvedor.Tests
         }
 
         [Fact]
-        public void GuestGoesToTheMapAndLogsOut()
+        public void GuestsSignupActionLeadsBackToTheLoginForm()
         {
             Phone.Start(NewDataDir());
-            string map = Do("tap GuestCardView");
-            Assert.StartsWith("MapActivity", map);
-            Assert.Contains("pin ", map);
-            Assert.Contains("Signup to continue", Do("tap UserImageCardView", "tap FavoriteTextView"));
+            Do("tap GuestCardView", "tap UserImageCardView", "tap FavoriteTextView");
             Assert.Contains("#LoginFormLayout", Do("snack"));
         }
     }

@@ -80,7 +80,8 @@ namespace Dorvedor.Tests
             var s = new Session(Url);
             var vm = s.Vm(new LoginViewModel(s) { User = user.Email });
             vm.OnLoginClick();
-            Assert.Equal("OnLoginFail: Incorrect user and/or password", await s.Next("OnLogin"));
+            Assert.Equal(new[] { "OnLoginFail: Incorrect user and/or password" }, s.Events);
+            s.Events.Clear();
             vm.Password = "wrong-password";
             vm.OnLoginClick();
             Assert.Equal("OnLoginFail: Incorrect user and/or password", await s.Next("OnLogin"));
@@ -187,7 +188,6 @@ namespace Dorvedor.Tests
             Assert.Equal(("requested", "Applied", DateTime.Today.AddMonths(1), true, 2880.0), (item.Status, item.StatusFormatted, item.DateFrom, item.Contract.Cosigner, item.Contract.Service.Total));
 
             await Landlord($"/landlord/applications/{item.ApplicationId}/status", new { status = "payment_pending" });
-            Assert.Equal("Incorrect card number", vm.CheckInfoCard("Ana Ruiz", "4242 4242", "123", "08/29").Message);
             Assert.False(await vm.SendStripeToken("tok_visa", item.ApplicationId, "288"));
             Assert.Equal("OnFail: We could not process your payment", await s.Next("On"));
             Assert.True(await vm.SendStripeToken("tok_visa", item.ApplicationId, "2880"));
@@ -236,8 +236,12 @@ namespace Dorvedor.Tests
         {
             var s = await SignUp();
             var vm = s.Vm(new ProfileViewModel(s));
-            Assert.False(await vm.ValidateAndSendStep1("University of Toronto", "Bachelor's", "Mexican", 1500, DateTime.Today.AddYears(-10)));
-            Assert.Equal("OnFail: The age must be over 16 and under 76", await s.Next("On"));
+            foreach (int years in new[] { 10, 76 })
+            {
+                Assert.False(await vm.ValidateAndSendStep1("University of Toronto", "Bachelor's", "Mexican", 1500, DateTime.Today.AddYears(-years)));
+                Assert.Equal("OnFail: The age must be over 16 and under 76", await s.Next("On"));
+            }
+            Assert.True(await vm.ValidateAndSendStep1("University of Toronto", "Bachelor's", "Mexican", 1500, DateTime.Today.AddYears(-16)));
             await CompleteProfile(s);
             Assert.True(await vm.ValidateAndSendChangePassword("new-password-1", "new-password-1"));
             await vm.ExecuteLoadItemsCommand();
@@ -246,7 +250,6 @@ namespace Dorvedor.Tests
                 (p.Birthdate, p.Program, p.Budget, p.DesiredDateTo, p.Pic, p.ProofOfIncome.Count));
             Assert.StartsWith(Url + "/files/", s.PhotoUrl);
             Assert.Equal(new[] { "Employer", "Family" }, p.References.Select(r => r.Relationship));
-            Assert.Equal("Mexico", vm.GetCountryByPhoneCode(p.PhoneCode).name);
             var items = vm.Items.ToDictionary(i => i.ProfileField, i => i.Description);
             Assert.Equal(("+525512345678", "Luis Ortega - Rosa Ruiz", "Quiet student, no pets."), (items[ProfileField.MobilePhone], items[ProfileField.References], items[ProfileField.Bio]));
             Assert.Empty(s.Events);

@@ -111,8 +111,7 @@ namespace Dorvedor.Tests
                 Assert.True((bool)(await Call(HttpMethod.Post, "/profile/" + path, token, body))["result"]);
 
             string screen = Do("tap UserImageCardView", "tap ProfileCardView");
-            foreach (string shown in new[] { "+525512345678", new DateTime(1995, 4, 23).ToString(Common.Constants.DateFormat), "Masters",
-                $"$ {Common.Functions.NumberFormat("1500")} CAD", "Quiet student", "Not uploaded", "Luis Ortega - Rosa Ruiz" })
+            foreach (string shown in new[] { "+525512345678", "April 23, 1995", "Masters", "$ 1,500 CAD", "Quiet student", "Not uploaded", "Luis Ortega - Rosa Ruiz" })
                 Assert.Contains($"\"{shown}\"", screen);
             Assert.Contains("#bioTextView \"Quiet student\"", Do("item profileRecyclerView 8"));
             Assert.Contains("#DetailClothContentEachResult \"Tidy, no pets\"", Do("type bioTextView Tidy, no pets", "tap saveBtn"));

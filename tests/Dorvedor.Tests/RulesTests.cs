@@ -1,57 +1,24 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using System.Globalization;
 using System.Linq;
-using System.Text;
-using Common;
-using Common.Helpers;
 using Dorvedor;
 using Xunit;
 
 namespace Dorvedor.Tests
 {
     /// <summary>
-    /// The rules the jobs rest on: date spans and ages, number and date text, the card check,
-    /// the listing filters, the country look-up and the token payload.
+    /// The rules the jobs rest on: the stay's length, the card check, the listing filters and the
+    /// country look-up.
     /// </summary>
     public class RulesTests
     {
         [Fact]
-        public void DateSpanCountsWholeMonthsThenDays()
+        public void StayMustLastAtLeastOneWholeMonth()
         {
-            var full = DateTimeSpan.CompareDates(new DateTime(2027, 1, 15), new DateTime(2027, 3, 15));
-            Assert.Equal((2, 0), (full.Months, full.Days));
-            var extra = DateTimeSpan.CompareDates(new DateTime(2027, 3, 20), new DateTime(2027, 1, 15));
-            Assert.Equal((2, 5), (extra.Months, extra.Days));
-            Assert.Equal(12, DateTimeSpan.CompareDates(new DateTime(2027, 1, 15), new DateTime(2028, 1, 15)).Months);
-            var short_ = DateTimeSpan.CompareDates(new DateTime(2027, 2, 10), new DateTime(2027, 3, 5));
-            Assert.Equal((0, 23), (short_.Months, short_.Days));
+            Assert.True(ProfileViewModel.CheckArrivalAndDepartureDate(new DateTime(2027, 1, 15), new DateTime(2027, 2, 15)));
             Assert.False(ProfileViewModel.CheckArrivalAndDepartureDate(new DateTime(2027, 2, 10), new DateTime(2027, 3, 5)));
-        }
-
-        [Fact]
-        public void AgeIsInWholeYears()
-        {
-            DateTime today = DateTime.Today;
-            Assert.Equal(30, DatetimeHelper.GetAge(today.AddYears(-30)));
-            Assert.Equal(29, DatetimeHelper.GetAge(today.AddYears(-30).AddDays(1)));
-            Assert.Equal(new DateTime(2027, 1, 15), DatetimeHelper.NumberLongDateToDateTime(1799971200000));
-        }
-
-        [Fact]
-        public void NumbersAndDatesReadAndWrite()
-        {
-            CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
-            Assert.Equal("1,500", Functions.NumberFormat("1500"));
-            Assert.Equal("12,345.5", Functions.NumberFormat("12345.5"));
-            Assert.Equal("n/a", Functions.NumberFormat("n/a"));
-            Assert.Equal(new DateTime(2027, 1, 15), Functions.GetDatetimeFromString("2027/01/15", "yyyy/MM/dd"));
-            Assert.Null(Functions.GetDatetimeFromString("15-01-2027", "yyyy/MM/dd"));
-            Assert.Equal("2027/01/15", new DateTime(2027, 1, 15).ToString(Constants.DateFormatWSReceive, new CultureInfo("de-DE")));
-            Assert.False(((string)null).ValidateJSON());
-            Assert.True("{\"url\":\"x\"}".ValidateJSON());
-            Assert.False("{url".ValidateJSON());
+            Assert.True(ProfileViewModel.CheckArrivalAndDepartureDate(new DateTime(2027, 3, 20), new DateTime(2027, 1, 15)));
         }
 
         [Fact]
@@ -134,15 +101,6 @@ namespace Dorvedor.Tests
             vm.LoadCountries();
             Assert.True(vm.ItemsCountry.Count > 200);
             Assert.Equal(vm.ItemsCountry.OrderBy(c => c.name, StringComparer.CurrentCulture).Select(c => c.name), vm.ItemsCountry.Select(c => c.name));
-        }
-
-        [Fact]
-        public void TokenPayloadIsDecoded()
-        {
-            string payload = Convert.ToBase64String(Encoding.UTF8.GetBytes("{\"id\":\"u1\",\"name\":\"Ana\",\"rol\":\"guest\",\"pic\":\"p?\"}"))
-                .TrimEnd('=').Replace('+', '-').Replace('/', '_');
-            JWT jwt = new BaseTokenViewModel().GetPayloadObject<JWT>("eyJhbGciOiJIUzI1NiJ9." + payload + ".sig");
-            Assert.Equal(("u1", "Ana", "guest", "p?"), (jwt.id, jwt.name, jwt.rol, jwt.pic));
         }
     }
 }

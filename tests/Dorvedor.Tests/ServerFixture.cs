@@ -74,8 +74,6 @@ namespace Dorvedor.Tests
         void Add(string e) { lock (Events) { Events.Add(e); } }
 
         public bool ValidatingToken { get; set; }
-        public string PackageName { get; set; }
-        public string VersionName { get; set; }
         public string URL { get; }
         public BaseTokenModel TokenData { get; set; } = new BaseTokenModel();
 

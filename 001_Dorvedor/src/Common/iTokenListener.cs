@@ -9,8 +9,6 @@ namespace Common
         /// True while one call refreshes the token, so others wait instead of refreshing again.
         /// </summary>
         bool ValidatingToken { get; set; }
-        string PackageName { get; set; }
-        string VersionName { get; set; }
         string URL { get; }
         BaseTokenModel TokenData { get; set; }
         void SaveTokenData(BaseTokenModel Token);

@@ -22,7 +22,7 @@ namespace AndroidStandIn
         /// <summary>The picture file the device offers to the camera, the gallery and the album picker; null: the person cancels.</summary>
         public static string PictureFile { get; set; }
 
-        /// <summary>False (the default): Stripe declines every card. Set only by a test's or the device person's own call.</summary>
+        /// <summary>False (the default): Stripe declines every card. Set only by a test's own call.</summary>
         public static bool StripeAccepts { get; set; }
 
         /// <summary>The last share sheet the app opened; null before any.</summary>
