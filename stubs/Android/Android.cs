@@ -48,10 +48,6 @@ namespace Android.Webkit
     /// <summary>Records the url it was asked to load (nothing is fetched).</summary>
     public class WebView : Android.Widget.AbsoluteLayout
     {
-        public WebView(Context context) : base(context)
-        {
-        }
-
         public WebView(Context context, IAttributeSet attrs) : base(context, attrs)
         {
         }
@@ -70,10 +66,6 @@ namespace Android.Widget
 {
     public class AbsoluteLayout : ViewGroup
     {
-        public AbsoluteLayout(Context context) : base(context)
-        {
-        }
-
         public AbsoluteLayout(Context context, IAttributeSet attrs) : base(context, attrs)
         {
         }

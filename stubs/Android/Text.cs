@@ -17,11 +17,6 @@ namespace Android.Text
             this.text = text ?? "";
         }
 
-        public int Length()
-        {
-            return text.Length;
-        }
-
         public override string ToString()
         {
             return text;

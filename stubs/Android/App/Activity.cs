@@ -15,7 +15,6 @@ namespace Android.App
     public enum Result
     {
         Canceled = 0,
-        FirstUser = 1,
         Ok = -1,
     }
 
@@ -66,15 +65,7 @@ namespace Android.App
         {
         }
 
-        protected virtual void OnStart()
-        {
-        }
-
         protected virtual void OnResume()
-        {
-        }
-
-        protected virtual void OnPause()
         {
         }
 
@@ -95,12 +86,6 @@ namespace Android.App
         {
             Content.RemoveAllViews();
             LayoutInflater.Inflate(layoutResID, Content, true);
-        }
-
-        public virtual void SetContentView(View view)
-        {
-            Content.RemoveAllViews();
-            Content.AddView(view);
         }
 
         public virtual void AddContentView(View view, ViewGroup.LayoutParams @params)
@@ -150,11 +135,7 @@ namespace Android.App
 
         internal void PerformCreate(Bundle state) => OnCreate(state);
 
-        internal void PerformStart() => OnStart();
-
         internal virtual void PerformResume() => OnResume();
-
-        internal virtual void PerformPause() => OnPause();
 
         internal void PerformActivityResult(int requestCode, Result resultCode, Intent data) => OnActivityResult(requestCode, resultCode, data);
     }

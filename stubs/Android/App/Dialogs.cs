@@ -37,11 +37,6 @@ namespace Android.App
             Content.AddView(view);
         }
 
-        public T FindViewById<T>(int id) where T : View
-        {
-            return Content.FindViewById<T>(id);
-        }
-
         public void Show()
         {
             if (showing)
@@ -79,22 +74,6 @@ namespace Android.App
         {
         }
 
-        /// <summary>Stand-in: the title shown, or null.</summary>
-        public string Title { get; private set; }
-
-        /// <summary>Stand-in: the message shown, or null.</summary>
-        public string Message { get; private set; }
-
-        public void SetTitle(string title)
-        {
-            Title = title;
-        }
-
-        public void SetMessage(string message)
-        {
-            Message = message;
-        }
-
         public void SetView(View view)
         {
             SetContentView(view);
@@ -125,30 +104,6 @@ namespace Android.App
                 dialog = new AlertDialog(context, themeResId);
             }
 
-            public Builder SetTitle(string title)
-            {
-                dialog.SetTitle(title);
-                return this;
-            }
-
-            public Builder SetMessage(string message)
-            {
-                dialog.SetMessage(message);
-                return this;
-            }
-
-            public Builder SetPositiveButton(string text, EventHandler<DialogClickEventArgs> handler)
-            {
-                dialog.Buttons.Add((-1, text, handler));
-                return this;
-            }
-
-            public Builder SetNegativeButton(string text, EventHandler<DialogClickEventArgs> handler)
-            {
-                dialog.Buttons.Add((-2, text, handler));
-                return this;
-            }
-
             public Builder SetView(View view)
             {
                 dialog.SetView(view);
@@ -157,12 +112,6 @@ namespace Android.App
 
             public AlertDialog Create()
             {
-                return dialog;
-            }
-
-            public AlertDialog Show()
-            {
-                dialog.Show();
                 return dialog;
             }
         }

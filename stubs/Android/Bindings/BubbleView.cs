@@ -8,10 +8,6 @@ namespace Com.Github.Library.Bubbleview
 {
     public class BubbleTextView : TextView
     {
-        public BubbleTextView(Context context) : base(context)
-        {
-        }
-
         public BubbleTextView(Context context, IAttributeSet attrs) : base(context, attrs)
         {
         }

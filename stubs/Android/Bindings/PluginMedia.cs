@@ -84,20 +84,12 @@ namespace Plugin.Media.Abstractions
 
     public sealed class MediaFile : IDisposable
     {
-        readonly Func<Stream> streamGetter;
-
         public MediaFile(string path, Func<Stream> streamGetter)
         {
             Path = path;
-            this.streamGetter = streamGetter;
         }
 
         public string Path { get; }
-
-        public Stream GetStream()
-        {
-            return streamGetter();
-        }
 
         public void Dispose()
         {

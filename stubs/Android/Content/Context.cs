@@ -63,21 +63,17 @@ namespace Android.Content.PM
 {
     public enum ScreenOrientation
     {
-        Unspecified = -1,
-        Landscape = 0,
         Portrait = 1,
     }
 
     public enum Permission
     {
-        Denied = -1,
         Granted = 0,
     }
 
     [Flags]
     public enum PackageInfoFlags
     {
-        Activities = 1,
     }
 
     public class PackageManager : Java.Lang.Object

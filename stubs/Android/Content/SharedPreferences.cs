@@ -23,13 +23,9 @@ namespace Android.Content
 
         ISharedPreferencesEditor PutBoolean(string key, bool value);
 
-        ISharedPreferencesEditor Remove(string key);
-
         ISharedPreferencesEditor Clear();
 
         bool Commit();
-
-        void Apply();
     }
 }
 
@@ -136,12 +132,6 @@ namespace AndroidStandIn
                 return this;
             }
 
-            public ISharedPreferencesEditor Remove(string key)
-            {
-                changes[key] = null;
-                return this;
-            }
-
             public ISharedPreferencesEditor Clear()
             {
                 clear = true;
@@ -154,11 +144,6 @@ namespace AndroidStandIn
                 clear = false;
                 changes.Clear();
                 return true;
-            }
-
-            public void Apply()
-            {
-                Commit();
             }
         }
     }

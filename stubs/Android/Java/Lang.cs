@@ -29,7 +29,6 @@ namespace Java.Lang
 
     public interface ICharSequence
     {
-        int Length();
     }
 
     public sealed class String : Object, ICharSequence
@@ -39,11 +38,6 @@ namespace Java.Lang
         public String(string value)
         {
             this.value = value ?? "";
-        }
-
-        public int Length()
-        {
-            return value.Length;
         }
 
         public override string ToString()
@@ -79,10 +73,6 @@ namespace Java.Lang
 
     public class Throwable : System.Exception
     {
-        public Throwable()
-        {
-        }
-
         public Throwable(string message) : base(message)
         {
         }
@@ -90,10 +80,6 @@ namespace Java.Lang
 
     public class Exception : Throwable
     {
-        public Exception()
-        {
-        }
-
         public Exception(string message) : base(message)
         {
         }
@@ -101,10 +87,6 @@ namespace Java.Lang
 
     public class RuntimeException : Exception
     {
-        public RuntimeException()
-        {
-        }
-
         public RuntimeException(string message) : base(message)
         {
         }

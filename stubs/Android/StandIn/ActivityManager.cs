@@ -134,7 +134,6 @@ namespace AndroidStandIn
             record.State = State.Created;
             if (!record.Finishing)
             {
-                activity.PerformStart();
                 Resume(activity);
             }
             if (previous != null && RecordOf(previous).State == State.Paused)
@@ -145,8 +144,6 @@ namespace AndroidStandIn
         static void Deliver(Activity activity, Intent intent)
         {
             Pause(activity);
-            if (RecordOf(activity).State == State.Stopped)
-                activity.PerformStart();
             Resume(activity);
         }
 
@@ -154,7 +151,6 @@ namespace AndroidStandIn
         {
             if (activity != null && RecordOf(activity).State == State.Resumed)
             {
-                activity.PerformPause();
                 RecordOf(activity).State = State.Paused;
             }
         }
@@ -184,8 +180,6 @@ namespace AndroidStandIn
                 var next = Top;
                 if (next != null && RecordOf(next).State != State.Resumed)
                 {
-                    if (RecordOf(next).State == State.Stopped)
-                        next.PerformStart();
                     Resume(next);
                 }
             }

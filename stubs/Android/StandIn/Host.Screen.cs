@@ -187,10 +187,6 @@ namespace AndroidStandIn
                         text.Append(" " + new DateTime(picker.DatePicker.Year, picker.DatePicker.Month + 1, picker.DatePicker.DayOfMonth).ToString("yyyy-MM-dd"));
                     if (dialog is AlertDialog alert)
                     {
-                        if (alert.Title != null)
-                            text.Append(" \"" + alert.Title + "\"");
-                        if (alert.Message != null)
-                            text.Append(" \"" + alert.Message + "\"");
                         foreach (var button in alert.Buttons)
                             text.Append(" [" + button.text + "]");
                     }

@@ -24,7 +24,6 @@ namespace AndroidStandIn
     {
         static readonly object gate = new object();
         static readonly List<Dialog> dialogs = new List<Dialog>();
-        static readonly List<string> toasts = new List<string>();
         static readonly List<string> recentToasts = new List<string>();
         static Snackbar snackbar;
         static string packageName;
@@ -40,9 +39,6 @@ namespace AndroidStandIn
         /// <summary>The top (current) activity, or null once the app has finished its last one.</summary>
         public static Activity Activity => ActivityManager.Top;
 
-        /// <summary>The activities, bottom first.</summary>
-        public static IReadOnlyList<Activity> BackStack => ActivityManager.Stack;
-
         /// <summary>The top dialog shown over the current activity, or null.</summary>
         public static Dialog Dialog
         {
@@ -51,16 +47,6 @@ namespace AndroidStandIn
                 var top = Activity;
                 lock (gate)
                     return dialogs.LastOrDefault(d => Owner(d) == top);
-            }
-        }
-
-        /// <summary>Every toast text shown since Start, oldest first.</summary>
-        public static IReadOnlyList<string> Toasts
-        {
-            get
-            {
-                lock (gate)
-                    return toasts.ToArray();
             }
         }
 
@@ -94,7 +80,6 @@ namespace AndroidStandIn
             lock (gate)
             {
                 dialogs.Clear();
-                toasts.Clear();
                 recentToasts.Clear();
                 snackbar = null;
             }
@@ -215,7 +200,6 @@ namespace AndroidStandIn
         {
             lock (gate)
             {
-                toasts.Add(toast.Text);
                 recentToasts.Add(toast.Text);
             }
         }

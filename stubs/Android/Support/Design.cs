@@ -12,10 +12,6 @@ namespace Android.Support.Design.Widget
     /// <summary>SetupWithViewPager makes one tab (a TextView titled by the adapter) per page; a tab click selects its page.</summary>
     public class TabLayout : FrameLayout
     {
-        public TabLayout(Context context) : base(context)
-        {
-        }
-
         public TabLayout(Context context, IAttributeSet attrs) : base(context, attrs)
         {
         }
@@ -38,10 +34,6 @@ namespace Android.Support.Design.Widget
 
     public class NavigationView : FrameLayout
     {
-        public NavigationView(Context context) : base(context)
-        {
-        }
-
         public NavigationView(Context context, IAttributeSet attrs) : base(context, attrs)
         {
         }
@@ -50,12 +42,6 @@ namespace Android.Support.Design.Widget
 
         public class NavigationItemSelectedEventArgs : EventArgs
         {
-            public NavigationItemSelectedEventArgs(bool handled, IMenuItem menuItem)
-            {
-                Handled = handled;
-                MenuItem = menuItem;
-            }
-
             public bool Handled { get; set; }
 
             public IMenuItem MenuItem { get; }

@@ -76,36 +76,6 @@ namespace Android.Views.Animations
         public long StartOffset { get; set; }
 
         public IInterpolator Interpolator { get; set; }
-
-        public event EventHandler<AnimationStartEventArgs> AnimationStart;
-
-        public event EventHandler<AnimationEndEventArgs> AnimationEnd;
-
-        internal void Run()
-        {
-            AnimationStart?.Invoke(this, new AnimationStartEventArgs(this));
-            AnimationEnd?.Invoke(this, new AnimationEndEventArgs(this));
-        }
-
-        public class AnimationStartEventArgs : EventArgs
-        {
-            public AnimationStartEventArgs(Animation animation)
-            {
-                Animation = animation;
-            }
-
-            public Animation Animation { get; }
-        }
-
-        public class AnimationEndEventArgs : EventArgs
-        {
-            public AnimationEndEventArgs(Animation animation)
-            {
-                Animation = animation;
-            }
-
-            public Animation Animation { get; }
-        }
     }
 
     public class AlphaAnimation : Animation
@@ -117,8 +87,5 @@ namespace Android.Views.Animations
 
     public class AnimationSet : Animation
     {
-        public AnimationSet(bool shareInterpolator)
-        {
-        }
     }
 }

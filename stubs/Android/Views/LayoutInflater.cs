@@ -13,13 +13,6 @@ namespace Android.Util
 {
     public interface IAttributeSet
     {
-        int AttributeCount { get; }
-
-        string GetAttributeName(int index);
-
-        string GetAttributeValue(int index);
-
-        string GetAttributeValue(string namespace_, string name);
     }
 }
 
@@ -248,23 +241,12 @@ namespace AndroidStandIn
     /// <summary>The attributes of one layout element, as an IAttributeSet.</summary>
     internal sealed class XmlAttributeSet : Java.Lang.Object, IAttributeSet
     {
-        readonly XAttribute[] attributes;
-
         public XmlAttributeSet(XElement element)
         {
             Element = element;
-            attributes = element.Attributes().Where(a => !a.IsNamespaceDeclaration).ToArray();
         }
 
         public XElement Element { get; }
-
-        public int AttributeCount => attributes.Length;
-
-        public string GetAttributeName(int index) => attributes[index].Name.LocalName;
-
-        public string GetAttributeValue(int index) => attributes[index].Value;
-
-        public string GetAttributeValue(string namespace_, string name) => (string)Element.Attribute(XName.Get(name, namespace_ ?? ""));
 
         /// <summary>An android: attribute (or a bare one) by local name.</summary>
         public string Value(string name) => global::Android.Views.LayoutInflater.Attr(Element, name);

@@ -57,15 +57,11 @@ namespace Android.Views
 
         public Android.OS.IBinder WindowToken => null;
 
-        public Java.Lang.Object Tag { get; set; }
-
         public IViewParent Parent { get; internal set; }
 
         public ViewGroup.LayoutParams LayoutParameters { get; set; }
 
         public int Width => LayoutParameters != null && LayoutParameters.Width > 0 ? LayoutParameters.Width : MeasuredWidth;
-
-        public int Height => LayoutParameters != null && LayoutParameters.Height > 0 ? LayoutParameters.Height : MeasuredHeight;
 
         public int MeasuredWidth { get; private set; }
 
@@ -131,7 +127,6 @@ namespace Android.Views
         /// <summary>No time passes: the animation starts and ends at once.</summary>
         public void StartAnimation(Android.Views.Animations.Animation animation)
         {
-            animation?.Run();
         }
 
         public virtual void SetBackgroundColor(Color color)
@@ -155,11 +150,6 @@ namespace Android.Views
 
         public class LongClickEventArgs : EventArgs
         {
-            public LongClickEventArgs(bool handled)
-            {
-                Handled = handled;
-            }
-
             public bool Handled { get; set; }
         }
     }
@@ -272,22 +262,18 @@ namespace Android.Views
     [Flags]
     public enum GravityFlags
     {
-        NoGravity = 0,
         Right = 5,
     }
 
     [Flags]
     public enum SoftInput
     {
-        StateUnspecified = 0,
         StateAlwaysHidden = 3,
         AdjustResize = 16,
     }
 
     public interface IMenuItem
     {
-        int ItemId { get; }
-
         IMenuItem SetChecked(bool @checked);
     }
 

@@ -1,4 +1,4 @@
-// Stand-in for Android.Widget layouts (Mono.Android): LinearLayout, RelativeLayout, FrameLayout, ScrollView, ProgressBar.
+// Stand-in for Android.Widget layouts (Mono.Android): LinearLayout, RelativeLayout, FrameLayout, ProgressBar.
 using Android.Content;
 using Android.Graphics.Drawables;
 using Android.Util;
@@ -8,20 +8,12 @@ namespace Android.Widget
 {
     public class LinearLayout : ViewGroup
     {
-        public LinearLayout(Context context) : base(context)
-        {
-        }
-
         public LinearLayout(Context context, IAttributeSet attrs) : base(context, attrs)
         {
         }
 
         public new class LayoutParams : ViewGroup.LayoutParams
         {
-            public LayoutParams(int width, int height) : base(width, height)
-            {
-            }
-
             public LayoutParams(int width, int height, float weight) : base(width, height)
             {
                 Weight = weight;
@@ -73,27 +65,8 @@ namespace Android.Widget
         }
     }
 
-    public class ScrollView : FrameLayout
-    {
-        public ScrollView(Context context) : base(context)
-        {
-        }
-
-        public ScrollView(Context context, IAttributeSet attrs) : base(context, attrs)
-        {
-        }
-    }
-
     public class ProgressBar : View
     {
-        public ProgressBar(Context context) : base(context)
-        {
-        }
-
-        public ProgressBar(Context context, IAttributeSet attrs) : base(context, attrs)
-        {
-        }
-
         public ProgressBar(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs)
         {
         }

@@ -14,8 +14,6 @@ namespace Android.Widget
     {
         int Count { get; }
 
-        Java.Lang.Object GetItem(int position);
-
         long GetItemId(int position);
 
         View GetView(int position, View convertView, ViewGroup parent);
@@ -27,20 +25,11 @@ namespace Android.Widget
 
     public abstract class BaseAdapter : Java.Lang.Object, IListAdapter
     {
-        internal event Action Changed;
-
         public abstract int Count { get; }
-
-        public abstract Java.Lang.Object GetItem(int position);
 
         public abstract long GetItemId(int position);
 
         public abstract View GetView(int position, View convertView, ViewGroup parent);
-
-        public void NotifyDataSetChanged()
-        {
-            Changed?.Invoke();
-        }
     }
 
     /// <summary>Each item is shown in the TextView of the given layout (the layout's root, or its first TextView).</summary>
@@ -58,11 +47,6 @@ namespace Android.Widget
         }
 
         public override int Count => objects.Count;
-
-        public override Java.Lang.Object GetItem(int position)
-        {
-            return new Java.Lang.String(objects[position]?.ToString());
-        }
 
         public override long GetItemId(int position)
         {
@@ -90,10 +74,6 @@ namespace Android.Widget
 
     public abstract class AdapterView : ViewGroup
     {
-        protected AdapterView(Context context) : base(context)
-        {
-        }
-
         protected AdapterView(Context context, IAttributeSet attrs) : base(context, attrs)
         {
         }
@@ -135,10 +115,6 @@ namespace Android.Widget
         IListAdapter adapter;
         bool dirty;
 
-        public ListView(Context context) : base(context)
-        {
-        }
-
         public ListView(Context context, IAttributeSet attrs) : base(context, attrs)
         {
         }
@@ -148,11 +124,7 @@ namespace Android.Widget
             get => adapter;
             set
             {
-                if (adapter is BaseAdapter old)
-                    old.Changed -= MarkDirty;
                 adapter = value;
-                if (adapter is BaseAdapter current)
-                    current.Changed += MarkDirty;
                 RemoveAllViews();
                 MarkDirty();
             }
@@ -177,7 +149,6 @@ namespace Android.Widget
 
     public enum ToastLength
     {
-        Short = 0,
         Long = 1,
     }
 
@@ -206,10 +177,6 @@ namespace Android.Widget
     public class DatePicker : FrameLayout
     {
         public DatePicker(Context context) : base(context)
-        {
-        }
-
-        public DatePicker(Context context, IAttributeSet attrs) : base(context, attrs)
         {
         }
 

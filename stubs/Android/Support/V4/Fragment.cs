@@ -39,14 +39,6 @@ namespace Android.Support.V4.App
 
         internal bool IsDetached { get; set; }
 
-        internal bool IsResumed { get; set; }
-
-        internal FragmentManager ChildManagerOrNull => childFragmentManager;
-
-        public virtual void OnAttach(Context context)
-        {
-        }
-
         public virtual void OnCreate(Bundle savedInstanceState)
         {
         }
@@ -54,18 +46,6 @@ namespace Android.Support.V4.App
         public virtual global::Android.Views.View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
             return null;
-        }
-
-        public virtual void OnViewCreated(global::Android.Views.View view, Bundle savedInstanceState)
-        {
-        }
-
-        public virtual void OnResume()
-        {
-        }
-
-        public virtual void OnPause()
-        {
         }
 
         public virtual void OnActivityResult(int requestCode, int resultCode, Intent data)
@@ -122,18 +102,6 @@ namespace Android.Support.V4.App
             else
                 base.OnActivityResult(requestCode, resultCode, data);
         }
-
-        internal override void PerformResume()
-        {
-            base.PerformResume();
-            ((FragmentManagerImpl)SupportFragmentManager).DispatchResume(true);
-        }
-
-        internal override void PerformPause()
-        {
-            ((FragmentManagerImpl)SupportFragmentManager).DispatchResume(false);
-            base.PerformPause();
-        }
     }
 
     public abstract class FragmentManager : Java.Lang.Object
@@ -151,8 +119,6 @@ namespace Android.Support.V4.App
 
         public abstract FragmentTransaction Add(int containerViewId, Fragment fragment, string tag);
 
-        public abstract FragmentTransaction Replace(int containerViewId, Fragment fragment, string tag);
-
         public abstract FragmentTransaction Remove(Fragment fragment);
 
         public abstract FragmentTransaction Hide(Fragment fragment);
@@ -166,8 +132,6 @@ namespace Android.Support.V4.App
         public abstract FragmentTransaction SetCustomAnimations(int enter, int exit);
 
         public abstract int Commit();
-
-        public abstract int CommitAllowingStateLoss();
 
         public abstract void CommitNow();
 
@@ -202,13 +166,11 @@ namespace AndroidStandIn
         readonly Fragment parent;
         readonly List<Fragment> added = new List<Fragment>();
         readonly List<BackStackRecord> pending = new List<BackStackRecord>();
-        bool resumed;
 
         public FragmentManagerImpl(FragmentActivity activity, Fragment parent)
         {
             this.activity = activity;
             this.parent = parent;
-            resumed = parent != null && parent.IsResumed;
         }
 
         public override FragmentTransaction BeginTransaction()
@@ -240,25 +202,6 @@ namespace AndroidStandIn
             UiThread.Current.Post(() => ExecutePendingTransactions());
         }
 
-        internal void DispatchResume(bool resume)
-        {
-            resumed = resume;
-            foreach (var fragment in added.ToArray())
-            {
-                if (fragment.IsDetached || fragment.IsResumed == resume)
-                    continue;
-                if (!resume)
-                    (fragment.ChildManagerOrNull as FragmentManagerImpl)?.DispatchResume(false);
-                fragment.IsResumed = resume;
-                if (resume)
-                    fragment.OnResume();
-                else
-                    fragment.OnPause();
-                if (resume)
-                    (fragment.ChildManagerOrNull as FragmentManagerImpl)?.DispatchResume(true);
-            }
-        }
-
         internal void Add(int containerId, Fragment fragment, string tag)
         {
             if (fragment.IsAdded)
@@ -270,7 +213,6 @@ namespace AndroidStandIn
                 fragment.Tag = tag;
             fragment.IsAdded = true;
             added.Add(fragment);
-            fragment.OnAttach(activity);
             fragment.OnCreate(null);
             if (!fragment.IsDetached)
                 CreateView(fragment);
@@ -313,8 +255,6 @@ namespace AndroidStandIn
                 fragment.View.Visibility = hidden ? ViewStates.Gone : ViewStates.Visible;
         }
 
-        internal IEnumerable<Fragment> InContainer(int containerId) => added.Where(f => f.Id == containerId).ToArray();
-
         void CreateView(Fragment fragment)
         {
             ViewGroup container = null;
@@ -331,24 +271,11 @@ namespace AndroidStandIn
                 if (fragment.IsHidden)
                     view.Visibility = ViewStates.Gone;
                 container?.AddView(view);
-                fragment.OnViewCreated(view, null);
-            }
-            if (resumed && !fragment.IsResumed)
-            {
-                fragment.IsResumed = true;
-                fragment.OnResume();
-                (fragment.ChildManagerOrNull as FragmentManagerImpl)?.DispatchResume(true);
             }
         }
 
         void DestroyView(Fragment fragment)
         {
-            if (fragment.IsResumed)
-            {
-                (fragment.ChildManagerOrNull as FragmentManagerImpl)?.DispatchResume(false);
-                fragment.IsResumed = false;
-                fragment.OnPause();
-            }
             var view = fragment.View;
             if (view?.Parent is ViewGroup container)
                 container.RemoveView(view);
@@ -378,13 +305,6 @@ namespace AndroidStandIn
 
         public override FragmentTransaction Add(int containerViewId, Fragment fragment, string tag) => Op(() => manager.Add(containerViewId, fragment, tag));
 
-        public override FragmentTransaction Replace(int containerViewId, Fragment fragment, string tag) => Op(() =>
-        {
-            foreach (var old in manager.InContainer(containerViewId))
-                manager.Remove(old);
-            manager.Add(containerViewId, fragment, tag);
-        });
-
         public override FragmentTransaction Remove(Fragment fragment) => Op(() => manager.Remove(fragment));
 
         public override FragmentTransaction Hide(Fragment fragment) => Op(() => manager.SetHidden(fragment, true));
@@ -403,8 +323,6 @@ namespace AndroidStandIn
             manager.Enqueue(this);
             return -1;
         }
-
-        public override int CommitAllowingStateLoss() => Commit();
 
         public override void CommitNow()
         {

@@ -17,10 +17,6 @@ namespace Android.Support.V4.Widget
     {
         bool open;
 
-        public DrawerLayout(Context context) : base(context)
-        {
-        }
-
         public DrawerLayout(Context context, IAttributeSet attrs) : base(context, attrs)
         {
         }

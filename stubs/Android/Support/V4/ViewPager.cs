@@ -16,15 +16,9 @@ namespace Android.Support.V4.View
         public const int PositionUnchanged = -1;
         public const int PositionNone = -2;
 
-        internal ViewPager Pager;
-
         public abstract int Count { get; }
 
         public abstract bool IsViewFromObject(global::Android.Views.View view, Java.Lang.Object @object);
-
-        public virtual void StartUpdate(ViewGroup container)
-        {
-        }
 
         public virtual Java.Lang.Object InstantiateItem(ViewGroup container, int position)
         {
@@ -49,11 +43,6 @@ namespace Android.Support.V4.View
         {
             return null;
         }
-
-        public void NotifyDataSetChanged()
-        {
-            Pager?.DataSetChanged();
-        }
     }
 
     /// <summary>
@@ -70,10 +59,6 @@ namespace Android.Support.V4.View
         int offscreenPageLimit = 1;
         bool laidOut;
 
-        public ViewPager(Context context) : base(context)
-        {
-        }
-
         public ViewPager(Context context, IAttributeSet attrs) : base(context, attrs)
         {
         }
@@ -87,18 +72,14 @@ namespace Android.Support.V4.View
             {
                 if (adapter != null)
                 {
-                    adapter.StartUpdate(this);
                     foreach (var (position, item) in items)
                         adapter.DestroyItem(this, position, item);
                     adapter.FinishUpdate(this);
                     items.Clear();
-                    adapter.Pager = null;
                 }
                 adapter = value;
                 currentItem = 0;
                 laidOut = false;
-                if (adapter != null)
-                    adapter.Pager = this;
                 UiThread.RequestTraversal();
             }
         }
@@ -174,7 +155,6 @@ namespace Android.Support.V4.View
             int count = adapter.Count;
             int start = Math.Max(0, currentItem - offscreenPageLimit);
             int end = Math.Min(count - 1, currentItem + offscreenPageLimit);
-            adapter.StartUpdate(this);
             foreach (var (position, item) in items.Where(i => i.position < start || i.position > end).ToArray())
             {
                 items.Remove((position, item));
@@ -196,35 +176,6 @@ namespace Android.Support.V4.View
                         transformer.TransformPage(child, owner.position - currentItem);
                 }
             }
-        }
-
-        /// <summary>After NotifyDataSetChanged: pages whose GetItemPosition is PositionNone are destroyed and made again.</summary>
-        internal void DataSetChanged()
-        {
-            bool updating = false;
-            foreach (var (position, item) in items.ToArray())
-            {
-                int newPosition = adapter.GetItemPosition(item);
-                if (newPosition == PagerAdapter.PositionUnchanged)
-                    continue;
-                items.Remove((position, item));
-                if (newPosition == PagerAdapter.PositionNone)
-                {
-                    if (!updating)
-                    {
-                        adapter.StartUpdate(this);
-                        updating = true;
-                    }
-                    adapter.DestroyItem(this, position, item);
-                }
-                else
-                    items.Add((newPosition, item));
-            }
-            if (updating)
-                adapter.FinishUpdate(this);
-            currentItem = Math.Max(0, Math.Min(currentItem, adapter.Count - 1));
-            if (laidOut)
-                Populate();
         }
 
         public interface IOnPageChangeListener

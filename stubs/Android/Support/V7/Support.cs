@@ -24,10 +24,6 @@ namespace Android.Support.V7.Widget
 {
     public class CardView : FrameLayout
     {
-        public CardView(Context context) : base(context)
-        {
-        }
-
         public CardView(Context context, IAttributeSet attrs) : base(context, attrs)
         {
         }
@@ -39,10 +35,6 @@ namespace Android.Support.V7.Widget
 
     public class Toolbar : ViewGroup
     {
-        public Toolbar(Context context) : base(context)
-        {
-        }
-
         public Toolbar(Context context, IAttributeSet attrs) : base(context, attrs)
         {
         }
@@ -83,10 +75,6 @@ namespace Android.Support.V7.Widget
         Adapter adapter;
         LayoutManager layout;
         bool dirty;
-
-        public RecyclerView(Context context) : base(context)
-        {
-        }
 
         public RecyclerView(Context context, IAttributeSet attrs) : base(context, attrs)
         {
