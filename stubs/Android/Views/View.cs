@@ -65,8 +65,6 @@ namespace Android.Views
 
         public int MeasuredWidth { get; private set; }
 
-        public int MeasuredHeight { get; private set; }
-
         /// <summary>Stand-in: the image shown, a drawable name or a url (set by inflation, SetImageResource, the image loader).</summary>
         public string StandInImage { get; set; }
 
@@ -108,11 +106,10 @@ namespace Android.Views
             return id == Id ? this : null;
         }
 
-        /// <summary>An exact MeasureSpec gives its size; any other spec lets the content take the stand-in screen (1080 x 1920).</summary>
+        /// <summary>An exact width MeasureSpec gives its width; any other spec lets the content take the stand-in screen's width (1080).</summary>
         public void Measure(int widthMeasureSpec, int heightMeasureSpec)
         {
             MeasuredWidth = ((widthMeasureSpec >> 30) & 3) == 1 ? widthMeasureSpec & 0x3fffffff : 1080;
-            MeasuredHeight = ((heightMeasureSpec >> 30) & 3) == 1 ? heightMeasureSpec & 0x3fffffff : 1920;
         }
 
         public void RequestLayout()
@@ -124,7 +121,7 @@ namespace Android.Views
             return Visibility == ViewStates.Visible;
         }
 
-        /// <summary>No time passes: the animation starts and ends at once.</summary>
+        /// <summary>No time passes: nothing is animated.</summary>
         public void StartAnimation(Android.Views.Animations.Animation animation)
         {
         }
