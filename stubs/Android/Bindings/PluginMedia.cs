@@ -1,7 +1,6 @@
 // Stand-in for Xam.Plugin.Media (Plugin.Media, Plugin.Media.Abstractions): the camera and the gallery both give the
 // picture file the device was given (AndroidStandIn.Bindings.PictureFile), or nothing when it has none, as on a cancel.
 using System;
-using System.IO;
 using System.Threading.Tasks;
 using Plugin.Media.Abstractions;
 
@@ -36,7 +35,7 @@ namespace Plugin.Media
         static MediaFile Picture()
         {
             string path = AndroidStandIn.Bindings.PictureFile;
-            return path == null ? null : new MediaFile(path, () => File.OpenRead(path));
+            return path == null ? null : new MediaFile(path);
         }
     }
 }
@@ -84,7 +83,7 @@ namespace Plugin.Media.Abstractions
 
     public sealed class MediaFile : IDisposable
     {
-        public MediaFile(string path, Func<Stream> streamGetter)
+        public MediaFile(string path)
         {
             Path = path;
         }

@@ -13,7 +13,7 @@ namespace AndroidStandIn
     /// </summary>
     internal static class ActivityManager
     {
-        internal enum State { Created, Resumed, Paused, Stopped, Destroyed }
+        internal enum State { Created, Resumed, Paused, Destroyed }
 
         internal sealed class Record
         {
@@ -114,7 +114,6 @@ namespace AndroidStandIn
                             stack.Remove(existing);
                             stack.Add(existing);
                         }
-                        RecordOf(top).State = State.Stopped;
                     }
                     Deliver(existing, intent);
                     return;
@@ -136,8 +135,6 @@ namespace AndroidStandIn
             {
                 Resume(activity);
             }
-            if (previous != null && RecordOf(previous).State == State.Paused)
-                RecordOf(previous).State = State.Stopped;
         }
 
         /// <summary>An existing activity brought to the top with a new intent (the app overrides no OnNewIntent), then resumed.</summary>
