@@ -263,7 +263,7 @@ namespace Dorvedor
                                 LandlordName = property.landlord.name,
                                 LandlordSurname = property.landlord.surname,
                                 LandlordBio = property.landlord.bio,
-                                LandlordBirthdate = DatetimeHelper.NumberLongDateToDateTime(property.landlord.birthdate.date.value)
+                                LandlordBirthdate = property.landlord.birthdate == null ? (DateTime?)null : DatetimeHelper.NumberLongDateToDateTime(property.landlord.birthdate.date.value)
                             },
                             isDisabled = isDisabled
                         });

@@ -52,7 +52,7 @@ namespace Dorvedor
                     }
                     catch (Exception e)
                     {
-
+                        viewListener.OnLoginFail(e.Message);
                     }
                 }
                 else
@@ -99,7 +99,7 @@ namespace Dorvedor
                     var jsonResp = await CloudConnection.PostAsync(this, json, Url, URL.Headers, false);
 
 
-                    resp = JsonConvert.DeserializeObject<Login>(jsonResp);
+                    resp = JsonConvert.DeserializeObject<Login>(jsonResp) ?? new Login() { result = false };
                 });
             }
             catch (Exception e)

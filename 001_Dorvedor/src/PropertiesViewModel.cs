@@ -39,6 +39,7 @@ namespace Dorvedor
         public interface IViewListener
         {
             void OnSuccess();
+            void OnFail(string message);
         }
 
         public PropertiesViewModel(IViewListener viewListener)
@@ -49,8 +50,8 @@ namespace Dorvedor
         }
 
         /// <summary>
-        /// If the reply does not parse, properties stays null and the loop below throws, so
-        /// OnSuccess is not called.
+        /// If the reply does not parse or holds no listings, OnFail is called and the items stay as
+        /// they were.
         /// </summary>
         public async Task ExecuteLoadItemsCommand()
         {
@@ -63,6 +64,11 @@ namespace Dorvedor
             }
             catch (Exception)
             { }
+            if (properties?.value?.properties == null)
+            {
+                ViewListener.OnFail("Can't load properties");
+                return;
+            }
             Items.Clear();
             // Each listing is built inside its own try, so one bad listing is dropped silently
             // while the rest still load.
@@ -73,37 +79,36 @@ namespace Dorvedor
                     var buildingAmenities = item.features.building_amenities;
                     var unitAmenities = item.features.unit_amenities;
 
-                    // FirstOrDefault returns null when an amenity is missing, and reading its
-                    // field then throws, so a listing lacking any one of these names is skipped
-                    // entirely.
-                    var parking = buildingAmenities.Where(e => e.name == "parking_spots").FirstOrDefault().slots;
-                    var common_garden = buildingAmenities.Where(e => e.name == "common_garden").FirstOrDefault().available;
-                    var elevator = buildingAmenities.Where(e => e.name == "elevator").FirstOrDefault().available;
-                    var furnished = unitAmenities.Where(e => e.name == "furnished").FirstOrDefault().available;
-                    var gym = buildingAmenities.Where(e => e.name == "fitness_center").FirstOrDefault().available;
-                    var laundry = unitAmenities.Where(e => e.name == "in_unit_laundry").FirstOrDefault().available;
-                    var loungeroom = buildingAmenities.Where(e => e.name == "loungeroom").FirstOrDefault().available;
-                    var own_backyard = buildingAmenities.Where(e => e.name == "own_backyard").FirstOrDefault().available;
-                    var private_security = buildingAmenities.Where(e => e.name == "concierge_services").FirstOrDefault().available;
-                    var maintenance = buildingAmenities.Where(e => e.name == "strata_fee").FirstOrDefault().price;
-                    var pet_friendly = unitAmenities.Where(e => e.name == "pet_friendly").FirstOrDefault().available;
+                    // An amenity missing from the listing counts as not available (no slots, no
+                    // price).
+                    var parking = buildingAmenities.Where(e => e.name == "parking_spots").FirstOrDefault()?.slots ?? 0;
+                    var common_garden = buildingAmenities.Where(e => e.name == "common_garden").FirstOrDefault()?.available ?? false;
+                    var elevator = buildingAmenities.Where(e => e.name == "elevator").FirstOrDefault()?.available ?? false;
+                    var furnished = unitAmenities.Where(e => e.name == "furnished").FirstOrDefault()?.available ?? false;
+                    var gym = buildingAmenities.Where(e => e.name == "fitness_center").FirstOrDefault()?.available ?? false;
+                    var laundry = unitAmenities.Where(e => e.name == "in_unit_laundry").FirstOrDefault()?.available ?? false;
+                    var loungeroom = buildingAmenities.Where(e => e.name == "loungeroom").FirstOrDefault()?.available ?? false;
+                    var own_backyard = buildingAmenities.Where(e => e.name == "own_backyard").FirstOrDefault()?.available ?? false;
+                    var private_security = buildingAmenities.Where(e => e.name == "concierge_services").FirstOrDefault()?.available ?? false;
+                    var maintenance = buildingAmenities.Where(e => e.name == "strata_fee").FirstOrDefault()?.price ?? 0;
+                    var pet_friendly = unitAmenities.Where(e => e.name == "pet_friendly").FirstOrDefault()?.available ?? false;
 
 
-                    var business_center = buildingAmenities.Where(e => e.name == "business_center").FirstOrDefault().available;
-                    var on_site_laundry = buildingAmenities.Where(e => e.name == "on_site_laundry").FirstOrDefault().available;
-                    var storage = buildingAmenities.Where(e => e.name == "storage").FirstOrDefault().available;
-                    var package_services = buildingAmenities.Where(e => e.name == "package_services").FirstOrDefault().available;
-                    var swimming_pool = buildingAmenities.Where(e => e.name == "swimming_pool").FirstOrDefault().available;
-                    var wheelchair_accesible = buildingAmenities.Where(e => e.name == "wheelchair_accesible").FirstOrDefault().available;
-                    var outdoor_spaces = buildingAmenities.Where(e => e.name == "outdoor_spaces").FirstOrDefault().available;
+                    var business_center = buildingAmenities.Where(e => e.name == "business_center").FirstOrDefault()?.available ?? false;
+                    var on_site_laundry = buildingAmenities.Where(e => e.name == "on_site_laundry").FirstOrDefault()?.available ?? false;
+                    var storage = buildingAmenities.Where(e => e.name == "storage").FirstOrDefault()?.available ?? false;
+                    var package_services = buildingAmenities.Where(e => e.name == "package_services").FirstOrDefault()?.available ?? false;
+                    var swimming_pool = buildingAmenities.Where(e => e.name == "swimming_pool").FirstOrDefault()?.available ?? false;
+                    var wheelchair_accesible = buildingAmenities.Where(e => e.name == "wheelchair_accesible").FirstOrDefault()?.available ?? false;
+                    var outdoor_spaces = buildingAmenities.Where(e => e.name == "outdoor_spaces").FirstOrDefault()?.available ?? false;
 
-                    var walk_in_closet = unitAmenities.Where(e => e.name == "walk_in_closet").FirstOrDefault().available;
-                    var central_heat = unitAmenities.Where(e => e.name == "central_heat").FirstOrDefault().available;
-                    var internet = unitAmenities.Where(e => e.name == "internet").FirstOrDefault().available;
-                    var air_condition = unitAmenities.Where(e => e.name == "air_conditioning").FirstOrDefault().available;
-                    var balcony = unitAmenities.Where(e => e.name == "balcony").FirstOrDefault().available;
-                    var deck = unitAmenities.Where(e => e.name == "deck").FirstOrDefault().available;
-                    var utilities = unitAmenities.Where(e => e.name == "utilities").FirstOrDefault().available;
+                    var walk_in_closet = unitAmenities.Where(e => e.name == "walk_in_closet").FirstOrDefault()?.available ?? false;
+                    var central_heat = unitAmenities.Where(e => e.name == "central_heat").FirstOrDefault()?.available ?? false;
+                    var internet = unitAmenities.Where(e => e.name == "internet").FirstOrDefault()?.available ?? false;
+                    var air_condition = unitAmenities.Where(e => e.name == "air_conditioning").FirstOrDefault()?.available ?? false;
+                    var balcony = unitAmenities.Where(e => e.name == "balcony").FirstOrDefault()?.available ?? false;
+                    var deck = unitAmenities.Where(e => e.name == "deck").FirstOrDefault()?.available ?? false;
+                    var utilities = unitAmenities.Where(e => e.name == "utilities").FirstOrDefault()?.available ?? false;
 
                     List<PropertyItem.PropertyPhoto> Photos = new List<PropertyItem.PropertyPhoto>();
                     foreach (var photo in item.photos)

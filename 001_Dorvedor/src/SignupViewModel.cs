@@ -44,13 +44,12 @@ namespace Dorvedor
                 {
                     login = await RegisterUser(Email, Name, Surname, Password);
                 });
-                // Throws if the reply parsed to null, for example on an empty body.
                 if (login.result)
                 {
                     try
                     { viewListener.OnLoginSuccess(login.value); }
-                    catch (Exception)
-                    { }
+                    catch (Exception e)
+                    { viewListener.OnLoginFail(e.Message); }
                 }
                 else
                 {
@@ -82,7 +81,7 @@ namespace Dorvedor
                 {
                     Url = "/register";
                     var result = await CloudConnection.PostAsync(this, json, Url, URL.Headers);
-                    resp = JsonConvert.DeserializeObject<Login>(result);
+                    resp = JsonConvert.DeserializeObject<Login>(result) ?? new Login { result = false };
                 });
             }
             catch (Exception)

@@ -122,6 +122,10 @@ namespace Dorvedor.Tests
             Assert.Equal((s.Email, "Ana", "tenant", "user"), (s.User.email, s.User.name, s.User.type, s.User.rol));
             vm.OnClick(s.Email.ToUpperInvariant(), "Ana", "Ruiz", Password);
             Assert.Equal("OnLoginFail: Email already registered", await s.Next("OnLogin"));
+
+            var noReply = new Session(Url + "/files");
+            noReply.Vm(new SignupViewModel(noReply)).OnClick(s.Email, "Ana", "Ruiz", Password);
+            Assert.Equal("OnLoginFail: check entered data", await noReply.Next("OnLogin"));
         }
 
         [Fact]
@@ -141,7 +145,7 @@ namespace Dorvedor.Tests
             var king = vm.GetItemById(King);
             Assert.Equal(("apartment", 1800.0, 2, 1, 250.0, true, "Margaret", 43.6487), (king.Type, king.Budget, king.Bedrooms, king.ParkingSpots,
                 king.Maintenance, king.Elevator, king.LandlordName, king.Location.Latitude));
-            Assert.Equal(new[] { "mainroom", "livingroom", "kitchen", "bathroom", "exterior", "floorplan", "room_1", "room_2" }, king.Photos.Select(p => p.Type));
+            Assert.Equal(new[] { "mainroom", "livingroom", "kitchen", "bathroom", "exterior", "floorplan", "room_1", "room_2", "garden" }, king.Photos.Select(p => p.Type));
 
             var filters = Enumerable.Range(0, 6).ToDictionary(i => i, i => Enumerable.Repeat(false, i == 5 ? 8 : 4).ToList());
             filters[0][0] = true;
@@ -150,6 +154,10 @@ namespace Dorvedor.Tests
             Assert.Equal(Carlaw, vm.Items.Single().ID);
             Assert.Null(vm.GetItemById(King));
             Assert.Equal(new[] { "OnSuccess", "OnSuccess" }, s.Events);
+
+            var noReply = new Session(Url + "/files");
+            await noReply.Vm(new PropertiesViewModel(noReply)).ExecuteLoadItemsCommand();
+            Assert.Equal(new[] { "OnFail: Can't load properties" }, noReply.Events);
         }
 
         [Fact]

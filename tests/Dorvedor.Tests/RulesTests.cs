@@ -37,6 +37,7 @@ namespace Dorvedor.Tests
         {
             public int Calls;
             public void OnSuccess() { Calls++; }
+            public void OnFail(string message) { }
         }
 
         static Dictionary<int, List<bool>> NoFilters()

@@ -23,8 +23,7 @@ namespace Dorvedor.Models
         public static List<ServerInfo> Servers { get { return Read().servers; } }
 
         /// <summary>
-        /// On any failure returns an empty Config whose servers list is null, so Servers and
-        /// DefaultServer throw.
+        /// Throws, with the cause, when the resource is missing or does not parse.
         /// </summary>
         public static Config Read()
         {
@@ -39,8 +38,9 @@ namespace Dorvedor.Models
                     config = JsonConvert.DeserializeObject<Config>(reader.ReadToEnd());
                 }
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                throw new InvalidOperationException("config.json could not be read", e);
             }
             return config;
         }
