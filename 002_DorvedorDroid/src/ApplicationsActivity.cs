@@ -189,6 +189,7 @@ namespace Dorvedor.Droid
                 }
                 else
                 {
+                    Loader.Hide();
                     SnackMessage("Error ocurred", true, "Close");
                 }
             };

@@ -295,6 +295,10 @@ namespace Dorvedor.Droid
         protected override void OnActivityResult(int requestCode, [Android.Runtime.GeneratedEnum] Result resultCode, Intent data)
         {
             base.OnActivityResult(requestCode, resultCode, data);
+            // The message screen shown after a cancel comes back with or without Ok; either way
+            // the loader shown when it opened goes.
+            if (requestCode == INTENT_CANCEL_MESSAGE_ACTIVITY)
+                this.Loader.Hide();
 
             // Each Ok result finishes this screen with Ok, so the fragment that started it closes
             // the listing panel too.
@@ -433,8 +437,8 @@ namespace Dorvedor.Droid
         }
 
         /// <summary>
-        /// The loader is shown again after starting the message screen; this screen finishes when
-        /// that screen returns Ok.
+        /// The loader is shown again after starting the message screen, and hidden when that
+        /// screen returns; this screen finishes when it returns Ok.
         /// </summary>
         public void OnCancelSuccess()
         {

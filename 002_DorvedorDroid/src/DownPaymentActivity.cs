@@ -48,6 +48,7 @@ namespace Dorvedor.Droid
         public void OnPriceFail(string message)
         {
             Loader.Hide();
+            SnackMessage(message, true, "Close", null);
         }
 
         public void OnPriceSuccess(PriceResumeItem price)

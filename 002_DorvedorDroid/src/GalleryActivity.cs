@@ -49,8 +49,8 @@ namespace Dorvedor.Droid
 
             foreach (var photo in PhotosInfo)
             {
-                // Throws KeyNotFoundException for a photo type missing from CategoriesMap.
-                var categoria = CategoriesMap[photo.Type];
+                // A photo type missing from CategoriesMap is grouped under the type itself.
+                var categoria = CategoriesMap.ContainsKey(photo.Type) ? CategoriesMap[photo.Type] : photo.Type;
                 Photos.Add(photo.Url);
 
                 // Groups photos by category in first-seen order: types kitchen, bathroom, kitchen

@@ -45,17 +45,25 @@ namespace Dorvedor.Droid
         private Android.Support.V4.App.Fragment fragment { get; set; }
 
         /// <summary>
-        /// Takes its data through the constructor instead of Arguments, so a fragment rebuilt by
-        /// the system without it has no activity or URL.
+        /// The system rebuilds the fragment through this constructor; it then takes the URL from
+        /// Arguments and the activity from its host.
         /// </summary>
+        public GalleryFragment()
+        {
+        }
+
         public GalleryFragment(BaseActivity mActivity, string url)
         {
             this.activity = mActivity;
             this.URL = url;
+            this.Arguments = new Bundle();
+            this.Arguments.PutString("URL", url);
         }
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
+            this.activity = this.activity ?? (BaseActivity)Activity;
+            this.URL = this.URL ?? Arguments?.GetString("URL");
             var View = inflater.Inflate(Resource.Layout.fragment_gallery, container, false);
             var image = View.FindViewById<ImageView>(Resource.Id.gallery_imageview);
 

@@ -620,7 +620,7 @@ namespace Dorvedor.Droid
 
         /// <summary>
         /// The search text is geocoded to a point. Up to 4 addresses near that point then set the
-        /// area the camera fits. Any exception ends the search with no message.
+        /// area the camera fits. Any exception ends the search with the not-found message.
         /// </summary>
         private async void SearchEditText_EditorAction(object sender, TextView.EditorActionEventArgs e)
         {
@@ -636,7 +636,7 @@ namespace Dorvedor.Droid
                 if (loc1 != null)
                 {
                     Geocoder geo = new Geocoder(this);
-                    IList<Android.Locations.Address> addresses = geo.GetFromLocation(loc1.Latitude, loc1.Longitude, 4);
+                    IList<Android.Locations.Address> addresses = await Task.Run(() => geo.GetFromLocation(loc1.Latitude, loc1.Longitude, 4));
                     LatLngBounds.Builder builder = new LatLngBounds.Builder();
 
                     foreach (var loc in addresses)
@@ -644,9 +644,8 @@ namespace Dorvedor.Droid
                         builder.Include(new LatLng(loc.Latitude, loc.Longitude));
                     }
                     LatLngBounds bounds = builder.Build();
-                    // The arguments are bounds, width and height in pixels, and padding: here a 15
-                    // by 15 area with 5 px padding.
-                    CameraUpdate cu = CameraUpdateFactory.NewLatLngBounds(bounds, 15, 15, 5);
+                    // The bounds are fitted into the map's own size, with 5 px padding.
+                    CameraUpdate cu = CameraUpdateFactory.NewLatLngBounds(bounds, 5);
                     Map.AnimateCamera(cu);
                 }
                 else
@@ -656,7 +655,7 @@ namespace Dorvedor.Droid
             }
             catch (Exception)
             {
-
+                SnackMessage("Not found", true, "Close");
             }
         }
 
@@ -783,15 +782,16 @@ namespace Dorvedor.Droid
             }
         }
         /// <summary>
-        /// Sets every pin back to the plain 30 dp icon, clearing the enlarged size from a tapped
-        /// point.
+        /// Sets every pin back to the 30 dp icon, clearing the enlarged size from a tapped point;
+        /// a seen pin keeps the visited icon.
         /// </summary>
         void ResizeMarker()
         {
             foreach (var item in MarkersDic)
             {
                 //Create Marker
-                Bitmap _imagenFromDraw = BitmapFactory.DecodeResource(this.Resources, Resource.Drawable.MapPinIcon);
+                var drawableId = LoginPreferences.GetPropertySeen(item.Value.Title) ? Resource.Drawable.MapPinIconVisited : Resource.Drawable.MapPinIcon;
+                Bitmap _imagenFromDraw = BitmapFactory.DecodeResource(this.Resources, drawableId);
                 Bitmap resized = Bitmap.CreateScaledBitmap(_imagenFromDraw, Functions.ConvertDpToPixel(30, this), Functions.ConvertDpToPixel(30, this), false);
                 BitmapDescriptor m = BitmapDescriptorFactory.FromBitmap(resized);
 
@@ -815,9 +815,9 @@ namespace Dorvedor.Droid
         }
 
         /// <summary>
-        /// With myLocation set, an existing location pin is returned instead of adding a second
-        /// one. Every other call adds a new pin. The tag holds the property ID used to find the
-        /// item later.
+        /// With myLocation set, an existing location pin is moved to the location and returned
+        /// instead of adding a second one. Every other call adds a new pin. The tag holds the
+        /// property ID used to find the item later.
         /// </summary>
         private Marker AddMarker(string title, LatLng location, bool myLocation = false, string tag = "")
         {
@@ -842,7 +842,10 @@ namespace Dorvedor.Droid
                     mloc.Tag = tag;
             }
             else if (myLocation && MyLocationMarker != null)
+            {
                 mloc = MyLocationMarker;
+                mloc.Position = location;
+            }
 
             return mloc;
         }
@@ -867,7 +870,7 @@ namespace Dorvedor.Droid
                 ShowPropertyInfo(propertyItem);
             }
             // Tapping the tapped-point pin removes it and its circle and resets pin sizes. Any
-            // other pin centres the camera at zoom 15 and is marked as seen.
+            // other pin centres the camera at zoom 15, and a property pin is marked as seen.
             if (marker.Title == "custom_marker")
             {
                 if (MapCircle != null && CustomLocationMarker != null)
@@ -880,7 +883,8 @@ namespace Dorvedor.Droid
             else
             {
                 MoveCamera(marker.Position, 15);
-                SetSeenProperty(marker);
+                if (marker.Title != "My location")
+                    SetSeenProperty(marker);
             }
         }
 
@@ -906,9 +910,9 @@ namespace Dorvedor.Droid
 
         #region GetLastLocation
         /// <summary>
-        /// fast uses the last position cached by the fused provider; otherwise a fresh fix is
-        /// requested. Without fine location permission nothing happens, and any failure is
-        /// swallowed.
+        /// fast uses the last position cached by the fused provider, when there is one; otherwise
+        /// a fresh fix is requested. Without fine location permission nothing happens, and any
+        /// failure is swallowed.
         /// </summary>
         private async Task GetLastLocationFromDevice(bool moveCamera = false, bool fast = false)
         {
@@ -923,7 +927,8 @@ namespace Dorvedor.Droid
                     if (fast)
                     {
                         var lastLocation = await fusedLocationProviderClient.GetLastLocationAsync();
-                        location = new Xamarin.Essentials.Location(lastLocation.Latitude, lastLocation.Longitude);
+                        // Without a cached position a fresh fix is requested instead.
+                        location = lastLocation != null ? new Xamarin.Essentials.Location(lastLocation.Latitude, lastLocation.Longitude) : await Functions.GetLocation();
                     }
                     else
                     {

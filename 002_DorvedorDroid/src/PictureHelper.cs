@@ -47,9 +47,8 @@ namespace Dorvedor.Droid
         {
             await CrossMedia.Current.Initialize();
 
-            // This check runs for both sources, so a device without a camera cannot use the
-            // gallery path either.
-            if (!CrossMedia.Current.IsCameraAvailable || !CrossMedia.Current.IsTakePhotoSupported)
+            // Only the camera needs a camera; the gallery path is open on any device.
+            if (source == PictureSource.Camera && (!CrossMedia.Current.IsCameraAvailable || !CrossMedia.Current.IsTakePhotoSupported))
             {
                 iPicture.OnPictureFailed("No camera available");
                 return;
@@ -88,9 +87,10 @@ namespace Dorvedor.Droid
                         }
                 }
             }
-            catch (System.Exception)
+            catch (System.Exception e)
             {
-
+                iPicture.OnPictureFailed(e.Message);
+                return;
             }
 
 
@@ -163,6 +163,10 @@ namespace Dorvedor.Droid
                         resizedBitmap.Compress(Bitmap.CompressFormat.Jpeg, pictureReducer, stream);
                         bitmapData = stream.ToArray();
                     }
+                    // Both bitmaps are released at once, so several large photos don't pile up in
+                    // native memory.
+                    resizedBitmap.Recycle();
+                    bitmap.Recycle();
                     var base64 = System.Convert.ToBase64String(bitmapData);
 
                     listOfImages.Add(new ImagePickerCallback
@@ -224,8 +228,8 @@ namespace Dorvedor.Droid
 					default:
 						break;
 				}
-				// The dialog is hidden after any item tap, including positions outside 0 and 1.
-				alertDialog.Hide();
+				// The dialog is dismissed after any item tap, including positions outside 0 and 1.
+				alertDialog.Dismiss();
 			};
 
 			alertDialog.Show();

@@ -36,7 +36,7 @@ namespace Dorvedor.Droid
         }
         /// <summary>
         /// The activity and JSON are kept in fields, not in Arguments, so only this instance holds
-        /// them. A fragment recreated by the system gets neither.
+        /// them. A fragment recreated by the system takes its host activity and has no JSON.
         /// </summary>
         public static ProfileChangePasswordFragment NewInstance(BaseActivity _activity, string json = null)
         {
@@ -50,6 +50,7 @@ namespace Dorvedor.Droid
         }
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
+            activity = activity ?? (BaseActivity)Activity;
             ViewModel = new ProfileViewModel(this) { TokenListener = activity.TokenListener };
 
             // A null JSON is turned into an empty string before it is deserialized. The resulting

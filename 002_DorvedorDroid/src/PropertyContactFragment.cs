@@ -23,8 +23,9 @@ namespace Dorvedor.Droid
         public PropertyItem PropertyInfo;
 
         /// <summary>
-        /// The activity is held in a field rather than in Arguments, so it must be a MapActivity:
-        /// OnCreateView and the click handler cast it unchecked.
+        /// The activity is held in a field rather than in Arguments (a fragment the system rebuilds
+        /// takes its host), and it must be a MapActivity: OnCreateView and the click handler cast
+        /// it unchecked.
         /// </summary>
         public static PropertyContactFragment NewInstance(BaseActivity _activity)
         {
@@ -43,6 +44,7 @@ namespace Dorvedor.Droid
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
+            activity = activity ?? (BaseActivity)Activity;
 
             // Read at view creation, so a listing chosen later only shows after the view is
             // recreated.

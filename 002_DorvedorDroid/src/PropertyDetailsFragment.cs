@@ -33,6 +33,7 @@ namespace Dorvedor.Droid
         }
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
+            activity = activity ?? (BaseActivity)Activity;
             // The host must be a MapActivity. If no property is selected, the layout is returned
             // as inflated, with nothing filled in.
             PropertyItem item = ((MapActivity)activity).CurrentPropertyItem;

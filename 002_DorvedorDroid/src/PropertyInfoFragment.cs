@@ -39,6 +39,7 @@ namespace Dorvedor.Droid
         }
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
+            activity = activity ?? (BaseActivity)Activity;
             // Read when the view is created, so the tab shows whatever was selected at that
             // moment.
             PropertyItem item = ((MapActivity)activity).CurrentPropertyItem;
@@ -199,15 +200,28 @@ namespace Dorvedor.Droid
         private string URL { get; set; }
         private BaseActivity activity { get; set; }
         private Fragment fragment { get; set; }
+        /// <summary>
+        /// The system rebuilds the page through this constructor; it then takes the URL from
+        /// Arguments, the activity from its host and the owning fragment from its parent.
+        /// </summary>
+        public SmallGalleryFragment()
+        {
+        }
+
         public SmallGalleryFragment(BaseActivity mActivity, string url, Fragment mFragment = null)
         {
             this.activity = mActivity;
             this.URL = url;
             this.fragment = mFragment;
+            this.Arguments = new Bundle();
+            this.Arguments.PutString("URL", url);
         }
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
+            activity = activity ?? (BaseActivity)Activity;
+            URL = URL ?? Arguments?.GetString("URL");
+            fragment = fragment ?? ParentFragment;
             View view = inflater.Inflate(Resource.Layout.fragment_single_gallery, container, false);
             ImageView image = view.FindViewById<ImageView>(Resource.Id.Image);
             image.Click += (e, s) =>

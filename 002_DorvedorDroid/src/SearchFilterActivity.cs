@@ -77,8 +77,8 @@ namespace Dorvedor.Droid
         public override void SkipButton(bool enabled, TextView SkipTextView = null)
         {
             base.SkipButton(enabled, SkipTextView);
-            // The skip control is reused as Clear, so SkipTextView has to be given a value by the
-            // base call.
+            // The skip control is reused as Clear; SkipButton(bool) passes the toolbar's text view
+            // here.
             SkipTextView.Text = "Clear";
             SkipTextView.Click += ClearFilterTextView_Click;
         }

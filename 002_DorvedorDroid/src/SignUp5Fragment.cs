@@ -57,8 +57,8 @@ namespace Dorvedor.Droid
         }
 
         /// <summary>
-        /// The activity is assigned directly rather than stored in Arguments, so it has to be
-        /// supplied here before OnCreateView runs; OnCreateView dereferences it at once.
+        /// The activity is assigned directly rather than stored in Arguments; a fragment the system
+        /// rebuilds without it takes its host activity when OnCreateView runs.
         /// </summary>
         public static SignUp5Fragment NewInstance(BaseActivity _activity, string json = null)
         {
@@ -77,6 +77,7 @@ namespace Dorvedor.Droid
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
+            activity = activity ?? (BaseActivity)Activity;
             // The cast selects the IViewListener constructor overload, because this class
             // implements more than one listener interface the view model accepts.
             ViewModel = new ProfileViewModel((ProfileViewModel.IViewListener)this)
@@ -144,6 +145,8 @@ namespace Dorvedor.Droid
         {
             Base64Image = "";
             ImageExtension = "";
+            Base64Images = new List<ImagePickerCallback>();
+            CanContinue = false;
 
             SuccessImageView.Visibility = ViewStates.Gone;
 

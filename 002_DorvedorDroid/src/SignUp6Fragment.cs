@@ -51,8 +51,8 @@ namespace Dorvedor.Droid
             return NewInstance(_activity);
         }
         /// <summary>
-        /// The activity is assigned directly and not stored in Arguments, so it must be passed
-        /// here. OnCreateView dereferences it immediately.
+        /// The activity is assigned directly and not stored in Arguments; a fragment the system
+        /// rebuilds without it takes its host activity in OnCreateView.
         /// </summary>
         public static SignUp6Fragment NewInstance(BaseActivity _activity, string json = null)
         {
@@ -71,6 +71,7 @@ namespace Dorvedor.Droid
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
+            activity = activity ?? (BaseActivity)Activity;
             ViewModel = new ProfileViewModel(this)
             {
                 TokenListener = activity.TokenListener
@@ -133,6 +134,8 @@ namespace Dorvedor.Droid
         {
             Base64Image = "";
             ImageExtension = "";
+            Base64Images = new List<ImagePickerCallback>();
+            CanContinue = false;
 
             SuccessImageView.Visibility = ViewStates.Gone;
         }

@@ -50,8 +50,8 @@ namespace Dorvedor.Droid
         }
 
         /// <summary>
-        /// The activity must be supplied through this factory because it is not kept in Arguments
-        /// and is dereferenced in OnCreateView.
+        /// The activity is supplied through this factory, not kept in Arguments; a fragment the
+        /// system rebuilds without it takes its host activity in OnCreateView.
         /// </summary>
         public static SignUp7Fragment NewInstance(BaseActivity _activity, string json = null)
         {
@@ -70,6 +70,7 @@ namespace Dorvedor.Droid
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
+            activity = activity ?? (BaseActivity)Activity;
             ViewModel = new ProfileViewModel(this)
             {
                 TokenListener = activity.TokenListener
@@ -131,6 +132,8 @@ namespace Dorvedor.Droid
         {
             Base64Image = "";
             ImageExtension = "";
+            Base64Images = new List<ImagePickerCallback>();
+            CanContinue = false;
 
             SuccessImageView.Visibility = ViewStates.Gone;
         }

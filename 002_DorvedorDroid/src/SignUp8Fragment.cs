@@ -54,8 +54,8 @@ namespace Dorvedor.Droid
         }
 
         /// <summary>
-        /// The activity is set directly, not through Arguments, and has to be given here before the
-        /// view is created.
+        /// The activity is set directly, not through Arguments; a fragment the system rebuilds
+        /// without it takes its host activity when the view is created.
         /// </summary>
         public static SignUp8Fragment NewInstance(BaseActivity _activity, string json = null)
         {
@@ -74,6 +74,7 @@ namespace Dorvedor.Droid
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
+            activity = activity ?? (BaseActivity)Activity;
             ViewModel = new ProfileViewModel(this)
             {
                 TokenListener = activity.TokenListener
@@ -132,6 +133,8 @@ namespace Dorvedor.Droid
         {
             Base64Image = "";
             ImageExtension = "";
+            Base64Images = new List<ImagePickerCallback>();
+            CanContinue = false;
 
             SuccessImageView.Visibility = ViewStates.Gone;
         }

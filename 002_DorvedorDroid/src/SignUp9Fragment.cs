@@ -72,8 +72,8 @@ namespace Dorvedor.Droid
 
 
         /// <summary>
-        /// The hosting activity and JSON are held in fields, not in the Arguments bundle, so they
-        /// are lost if the system recreates the fragment.
+        /// The hosting activity and JSON are held in fields, not in the Arguments bundle; if the
+        /// system recreates the fragment, the JSON is lost and the activity is taken from the host.
         /// </summary>
         public static SignUp9Fragment NewInstance(BaseActivity _activity, string json = null)
         {
@@ -93,6 +93,7 @@ namespace Dorvedor.Droid
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
+            activity = activity ?? (BaseActivity)Activity;
             ViewModel = new ProfileViewModel(this) { TokenListener = activity.TokenListener };
             // JsonConvert gives null for empty input, so a missing or empty JSON leaves
             // ProfileInfo null and the fields blank instead of throwing.
@@ -137,9 +138,9 @@ namespace Dorvedor.Droid
             if (ProfileInfo != null && ProfileInfo.References != null && ProfileInfo.References.Count > 0)
             {
                 var fmr = ProfileInfo.References[0];
-                // Only a count above zero is checked, so a single stored reference makes this
-                // index throw; the step assumes the list always holds both references.
-                var smr = ProfileInfo.References[1];
+                // A single stored reference leaves the second one empty, with the stored no-value
+                // code "0", so its flag stays the default.
+                var smr = ProfileInfo.References.Count > 1 ? ProfileInfo.References[1] : new ReferencesInfo { PhoneCode = "0" };
 
                 // A stored "0" counts as no value, so the field shows empty rather than a literal
                 // zero.

@@ -308,6 +308,7 @@ namespace Dorvedor.Droid {
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
+            activity = activity ?? (BaseActivity)Activity;
             ViewModel = new ProfileViewModel(this)
             {
                 TokenListener = activity.TokenListener
@@ -402,8 +403,14 @@ namespace Dorvedor.Droid {
             string Program = ProgramEditText.Text;
             string Nationality = NationalityEditText.Text;
             // An empty budget is sent as 0. Any other text is converted with the current culture's
-            // number rules.
-            double Budget = string.IsNullOrEmpty(BudgetEditText.Text) ? 0.00 : Convert.ToDouble(BudgetEditText.Text);
+            // number rules; text that is no number is refused.
+            double Budget = 0.00;
+            if (!string.IsNullOrEmpty(BudgetEditText.Text) && !double.TryParse(BudgetEditText.Text, out Budget))
+            {
+                OnFail("Check entered data");
+                CanContinue = false;
+                return;
+            }
 
             var vm = await ViewModel.ValidateAndSendStep1(University, Program, Nationality, Budget, SelectedDateTime);
             CanContinue = vm;
@@ -449,6 +456,7 @@ namespace Dorvedor.Droid {
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
+            activity = activity ?? (BaseActivity)Activity;
             ViewModel = new ProfileViewModel(this)
             {
                 TokenListener = activity.TokenListener
@@ -520,6 +528,7 @@ namespace Dorvedor.Droid {
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
+            activity = activity ?? (BaseActivity)Activity;
             ViewModel = new ProfileViewModel(this)
             {
                 TokenListener = activity.TokenListener
@@ -687,6 +696,7 @@ namespace Dorvedor.Droid {
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
+            activity = activity ?? (BaseActivity)Activity;
             ViewModel = new ProfileViewModel(this)
             {
                 TokenListener = activity.TokenListener

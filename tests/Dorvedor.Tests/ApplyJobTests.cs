@@ -103,7 +103,7 @@ namespace Dorvedor.Tests
         [Fact]
         public async Task A7_InboxShowsStatusesCancelsAndConfirmsTheStay()
         {
-            await Applied((Front, "requested"), (King, "payment_verified"));
+            string[] ids = await Applied((Front, "requested"), (King, "payment_verified"));
             string inbox = Do(Inbox);
             Assert.Matches("(?s)\"Active Applications\".*Margaret Chen.*\"Active\".*#confirmtStayCardView.*\"Pending Applications\".*Daniel Okafor.*\"Applied\"", inbox);
             Assert.Contains("#ToolbarSecondaryCardView", inbox);
@@ -118,6 +118,11 @@ namespace Dorvedor.Tests
             Assert.Contains("#CancellationLayout", Do("tap AcceptTextView"));
             Assert.Matches("(?s)Daniel Okafor.*\"Canceled\"", Do("tap DoneCardView"));
 
+            await Landlord($"/landlord/applications/{ids[1]}/status", new { status = "payment_pending" });
+            string refused = Do("tap confirmtStayCardView", "tap AcceptTextView");
+            Assert.Contains("\"Error ocurred\"", refused);
+            Assert.DoesNotContain("ProgressBar", refused);
+            await Landlord($"/landlord/applications/{ids[1]}/status", new { status = "payment_verified" });
             string confirmed = Do("tap confirmtStayCardView", "tap AcceptTextView");
             Assert.Contains("\"Stay confirmed correctly\"", confirmed);
             Assert.DoesNotContain("#confirmtStayCardView", confirmed);

@@ -42,17 +42,19 @@ namespace Dorvedor.Tests
             string gallery = Do("item titles 0", "tap Image");
             Assert.StartsWith("GalleryActivity", gallery);
             Assert.Contains("#item_categoria \"Floorplan\"", gallery);
+            Assert.Contains("#item_categoria \"garden\"", gallery);
             Assert.StartsWith("MapActivity", Do("back", "tap BackCardView"));
 
             string circle = Do("mapclick 43.70 -79.40");
             Assert.Contains("circle 43.7,-79.4 radius 5000 m", circle);
             Assert.Contains($"pin \"{Brunswick}\" 43.664,-79.4045 MapPinIcon 100x100", circle);
             Assert.Contains($"pin \"{King}\" 43.6487,-79.3832 MapPinIconVisited 60x60", circle);
-            Assert.Contains("camera 43.644,-79.3839", Do("tap SearchCardView", "type SearchEditText CN Tower", "editor SearchEditText"));
+            Assert.Contains("camera 43.644,-79.3839 zoom 17.2", Do("tap SearchCardView", "type SearchEditText CN Tower", "editor SearchEditText"));
             Assert.Contains("snackbar: \"Not found\"", Do("type SearchEditText Nowhereville", "editor SearchEditText"));
             string located = Do("location 43.6426 -79.3871", "tap MyLocationCardView");
             Assert.Contains("pin \"My location\" 43.6426,-79.3871", located);
             Assert.Contains("camera 43.6426,-79.3871 zoom 15", located);
+            Assert.Contains("pin \"My location\" 43.65,-79.38", Do("location 43.65 -79.38", "tap MyLocationCardView"));
 
             Assert.Contains("share \"Share Dorvedor\": Try Dorvedor app http://app.example/", Do("tap UserImageCardView", "tap ShareTextView"));
             Assert.StartsWith("TermsAndConditionsActivity", Do("tap TermsAndConditionsTextView"));

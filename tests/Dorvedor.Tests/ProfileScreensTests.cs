@@ -67,8 +67,9 @@ namespace Dorvedor.Tests
             string Date(DateTime d) => "date " + d.ToString("yyyy-MM-dd");
 
             Assert.Contains("The age must be over 16 and under 76", Do("tap NextCardView"));
-            Assert.Contains("#bioTextView", Do("tap dobTextView", "date 1995-04-23", "tap programTextView", "item ProgramListView 2",
-                "type universityTextView UBC", "type nationalityTextView Mexican", "type budgetTextView 1500", "tap NextCardView"));
+            Assert.Contains("\"Check entered data\"", Do("tap dobTextView", "date 1995-04-23", "tap programTextView", "item ProgramListView 2",
+                "type universityTextView UBC", "type nationalityTextView Mexican", "type budgetTextView 15O0", "tap NextCardView"));
+            Assert.Contains("#bioTextView", Do("type budgetTextView 1500", "tap NextCardView"));
             Assert.Contains("#universityTextView \"UBC\"", Do("tap ToolbarBackCardView"));
             Assert.Contains("\"Check entered data\"", Do("tap NextCardView", "tap NextCardView"));
             Assert.Contains("#ArrivalTextView", Do("type bioTextView Quiet student", "tap NextCardView"));

@@ -195,9 +195,13 @@ namespace Android.Gms.Maps
             return new CameraUpdate(_ => cameraPosition);
         }
 
-        /// <summary>Centres on the bounds at the largest zoom that fits them in width x height pixels less the padding.</summary>
-        public static CameraUpdate NewLatLngBounds(LatLngBounds bounds, int width, int height, int padding)
+        /// <summary>
+        /// Centres on the bounds at the largest zoom that fits them in the map's size less the padding: the stand-in's
+        /// map fills the phone's screen, 720 x 1280 px.
+        /// </summary>
+        public static CameraUpdate NewLatLngBounds(LatLngBounds bounds, int padding)
         {
+            const int width = 720, height = 1280;
             return new CameraUpdate(_ =>
             {
                 double lngFraction = ((bounds.Northeast.Longitude - bounds.Southwest.Longitude + 360) % 360) / 360;

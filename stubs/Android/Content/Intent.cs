@@ -124,6 +124,16 @@ namespace Android.OS
         public Bundle()
         {
         }
+
+        public void PutString(string key, string value)
+        {
+            Values[key] = value;
+        }
+
+        public string GetString(string key)
+        {
+            return Values.TryGetValue(key, out var value) ? value as string : null;
+        }
     }
 
     public interface IParcelable

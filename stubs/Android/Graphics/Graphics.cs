@@ -52,6 +52,7 @@ namespace Android.Graphics
     {
         readonly byte[] encoded;
         readonly string source;
+        bool recycled;
 
         Bitmap(byte[] encoded, int width, int height, string source)
         {
@@ -73,10 +74,18 @@ namespace Android.Graphics
         /// <summary>Writes the bitmap's encoded bytes (no re-encoding off-device).</summary>
         public bool Compress(CompressFormat format, int quality, Stream stream)
         {
+            if (recycled)
+                throw new Java.Lang.RuntimeException("Can't compress a recycled bitmap");
             if (encoded == null)
                 return false;
             stream.Write(encoded, 0, encoded.Length);
             return true;
+        }
+
+        /// <summary>Frees the pixels; a recycled bitmap can't be compressed any more.</summary>
+        public void Recycle()
+        {
+            recycled = true;
         }
 
         public override string ToString()

@@ -25,6 +25,8 @@ namespace Android.Support.V4.App
 
         public FragmentManager FragmentManager { get; internal set; }
 
+        public Fragment ParentFragment { get; internal set; }
+
         public FragmentManager ChildFragmentManager => childFragmentManager ??= new FragmentManagerImpl(Activity, this);
 
         public global::Android.Views.View View { get; internal set; }
@@ -208,6 +210,7 @@ namespace AndroidStandIn
                 throw new Java.Lang.Exception("Fragment already added: " + fragment);
             fragment.Activity = activity;
             fragment.FragmentManager = this;
+            fragment.ParentFragment = parent;
             fragment.Id = containerId;
             if (tag != null)
                 fragment.Tag = tag;
