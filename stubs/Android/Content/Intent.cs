@@ -49,7 +49,7 @@ namespace Android.Content
 
         public Intent PutExtra(string name, string value)
         {
-            extras.Values[name] = value;
+            extras.PutString(name, value);
             return this;
         }
 
@@ -73,7 +73,7 @@ namespace Android.Content
 
         public string GetStringExtra(string name)
         {
-            return extras.Values.TryGetValue(name, out var value) ? value as string : null;
+            return extras.GetString(name);
         }
 
         public bool GetBooleanExtra(string name, bool defaultValue)
