@@ -130,8 +130,7 @@ namespace Dorvedor
         /// </summary>
         public string GetStatusDescription(string status)
         {
-            int index = StatusMap.IndexOf(status);
-            return StatusMapDescription[index];
+            return StatusMapDescription[StatusMap.IndexOf(status)];
         }
 
         /// <summary>

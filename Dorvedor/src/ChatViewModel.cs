@@ -27,7 +27,7 @@ namespace Dorvedor
         private IViewListener ViewListener { get; set; }
         public ObservableCollection<ChatItem> Items { get; set; }
         /// <summary>
-        /// Write-only; the landlord is stored so chat screens can use it after loading.
+        /// Write-only: the landlord of the loaded chat is kept here, and nothing reads it back.
         /// </summary>
         public LandLord LandLordInfo { set => landLordInfo = value; }
         private LandLord landLordInfo;
@@ -97,13 +97,13 @@ namespace Dorvedor
         /// </summary>
         public async Task SendMessage(string message, string applicationId)
         {
-            Dictionary<string, string> Item = new Dictionary<string, string>
+            Dictionary<string, string> messageItem = new Dictionary<string, string>
             {
                 {"application_id",applicationId },
                 { "text", message },
             };
             this.Url = $"/chat/message";
-            var jsonResp = await CloudConnection.PostAsync(this, JsonConvert.SerializeObject(Item), Url, URL.Headers, false);
+            var jsonResp = await CloudConnection.PostAsync(this, JsonConvert.SerializeObject(messageItem), Url, URL.Headers, false);
             var resp = JsonConvert.DeserializeObject<BaseCloudModel>(jsonResp);
             if (!resp.result)
             {

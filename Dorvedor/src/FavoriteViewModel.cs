@@ -97,12 +97,12 @@ namespace Dorvedor
         {
             try
             {
-                Dictionary<string, string> updatedPassword = new Dictionary<string, string>
+                Dictionary<string, string> favorite = new Dictionary<string, string>
             {
                 { "property_id", info.ID },
             };
                 this.Url = $"/favorites";
-                var jsonResp = await CloudConnection.PostAsync(this, JsonConvert.SerializeObject(updatedPassword), Url, URL.Headers, false);
+                var jsonResp = await CloudConnection.PostAsync(this, JsonConvert.SerializeObject(favorite), Url, URL.Headers, false);
 
                 var resp = JsonConvert.DeserializeObject<AddFavorite>(jsonResp);
                 if (resp.result)

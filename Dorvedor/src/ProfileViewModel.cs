@@ -347,10 +347,10 @@ namespace Dorvedor
         {
             // A birthdate is accepted only if it is strictly later than 75 years ago and strictly
             // earlier than 15 years ago, both measured from the current local time.
-            DateTime minMonthOld = DateTime.Now.AddYears(-15);
-            DateTime maxMonthOld = DateTime.Now.AddYears(-75);
-            bool Older = Birthdate < minMonthOld;
-            bool Younger = Birthdate > maxMonthOld;
+            DateTime latestBirthdate = DateTime.Now.AddYears(-15);
+            DateTime earliestBirthdate = DateTime.Now.AddYears(-75);
+            bool Older = Birthdate < latestBirthdate;
+            bool Younger = Birthdate > earliestBirthdate;
             if (string.IsNullOrEmpty(University) || string.IsNullOrEmpty(Program)
                 || string.IsNullOrEmpty(Nationality) || !Older || !Younger)
             {
@@ -445,8 +445,7 @@ namespace Dorvedor
         /// </summary>
         public static bool CheckArrivalAndDepartureDate(DateTime Arrival, DateTime Departure)
         {
-            var diff = DateTimeSpan.CompareDates(Arrival, Departure);
-            if (diff.Months < 1)
+            if (DateTimeSpan.CompareDates(Arrival, Departure).Months < 1)
                 return false;
 
             return true;
@@ -682,12 +681,12 @@ namespace Dorvedor
         /// Exactly two references are required, and every field of both must be non-empty. They are
         /// sent in argument order.
         /// </summary>
-        public async Task<bool> ValidateAndSendStep9(ReferencesInfo relationship, ReferencesInfo relationship2)
+        public async Task<bool> ValidateAndSendStep9(ReferencesInfo firstReference, ReferencesInfo secondReference)
         {
-            if (string.IsNullOrEmpty(relationship.FullName) || string.IsNullOrEmpty(relationship.Phone)
-                || string.IsNullOrEmpty(relationship.PhoneCode) || string.IsNullOrEmpty(relationship.Relationship)
-                || string.IsNullOrEmpty(relationship2.FullName) || string.IsNullOrEmpty(relationship2.Phone)
-                || string.IsNullOrEmpty(relationship2.PhoneCode) || string.IsNullOrEmpty(relationship2.Relationship))
+            if (string.IsNullOrEmpty(firstReference.FullName) || string.IsNullOrEmpty(firstReference.Phone)
+                || string.IsNullOrEmpty(firstReference.PhoneCode) || string.IsNullOrEmpty(firstReference.Relationship)
+                || string.IsNullOrEmpty(secondReference.FullName) || string.IsNullOrEmpty(secondReference.Phone)
+                || string.IsNullOrEmpty(secondReference.PhoneCode) || string.IsNullOrEmpty(secondReference.Relationship))
             {
                 ViewListener.OnFail("Check entered data");
                 return false;
@@ -702,17 +701,17 @@ namespace Dorvedor
                 {
                     new Dictionary<string, string>()
                         {
-                            {"phone_ccode", relationship.PhoneCode.Replace("+", "")},
-                            {"phone", relationship.Phone},
-                            {"type", MapRelationship[relationship.Relationship] },
-                            {"full_name", relationship.FullName},
+                            {"phone_ccode", firstReference.PhoneCode.Replace("+", "")},
+                            {"phone", firstReference.Phone},
+                            {"type", MapRelationship[firstReference.Relationship] },
+                            {"full_name", firstReference.FullName},
                         },
                     new Dictionary<string, string>()
                         {
-                            {"phone_ccode", relationship2.PhoneCode.Replace("+", "")},
-                            {"phone", relationship2.Phone},
-                            {"type", MapRelationship[relationship2.Relationship] },
-                            {"full_name", relationship2.FullName},
+                            {"phone_ccode", secondReference.PhoneCode.Replace("+", "")},
+                            {"phone", secondReference.Phone},
+                            {"type", MapRelationship[secondReference.Relationship] },
+                            {"full_name", secondReference.FullName},
                         },
                 };
                 // The body is wrapped as {"references": [ … ]}.

@@ -24,8 +24,8 @@ namespace Dorvedor
         public double Maintenance;
         public string Description;
         /// <summary>
-        /// Builds a comma-separated list such as "Apartment, 850 ft2, 2 rooms, elevator"; values of
-        /// zero and false flags are left out.
+        /// Builds a comma-separated list such as "Apartment, 850 ft2, 2 rooms, elevator"; counts of
+        /// zero, but for the living space, and false flags are left out.
         /// </summary>
         public string FeaturesDescription
         {
@@ -70,8 +70,7 @@ namespace Dorvedor
                 string nameAge = LandlordName + " " + LandlordSurname;
                 if (LandlordBirthdate != null)
                 {
-                    var age = Common.DatetimeHelper.GetAge(LandlordBirthdate.Value);
-                    nameAge += ", " + age;
+                    nameAge += ", " + Common.DatetimeHelper.GetAge(LandlordBirthdate.Value);
                 }
                 return nameAge;
             }
