@@ -41,7 +41,7 @@ namespace Dorvedor.Droid
 
             Android.Views.LayoutInflater layoutInflater = (Android.Views.LayoutInflater)this.GetSystemService(LayoutInflaterService);
 
-            Dictionary<string, PhotoCategoriesItem> _photoCategoriesList = new Dictionary<string, PhotoCategoriesItem>();
+            Dictionary<string, PhotoCategoriesItem> categoriesByName = new Dictionary<string, PhotoCategoriesItem>();
 
             photoCategoriesList = new List<PhotoCategoriesItem>();
 
@@ -55,16 +55,16 @@ namespace Dorvedor.Droid
 
                 // Groups photos by category in first-seen order: types kitchen, bathroom, kitchen
                 // give Kitchen at [0, 2] and Bathroom at [1].
-                if (_photoCategoriesList.ContainsKey(categoria))
+                if (categoriesByName.ContainsKey(categoria))
                 {
-                    _photoCategoriesList[categoria].PhotoPos.Add(position);
+                    categoriesByName[categoria].PhotoPos.Add(position);
                 }
                 else
                 {
                     // ListPosition is the category's index in the strip, used to scroll it from a
                     // page change.
-                    _photoCategoriesList.Add(categoria, new PhotoCategoriesItem { categorie = categoria, ListPosition = photoCategoriesList.Count, PhotoPos = new List<int>() { position } });
-                    photoCategoriesList.Add(_photoCategoriesList[categoria]);
+                    categoriesByName.Add(categoria, new PhotoCategoriesItem { categorie = categoria, ListPosition = photoCategoriesList.Count, PhotoPos = new List<int>() { position } });
+                    photoCategoriesList.Add(categoriesByName[categoria]);
                 }
 
                 position++;

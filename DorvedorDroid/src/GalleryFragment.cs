@@ -64,8 +64,8 @@ namespace Dorvedor.Droid
         {
             this.activity = this.activity ?? (BaseActivity)Activity;
             this.URL = this.URL ?? Arguments?.GetString("URL");
-            var View = inflater.Inflate(Resource.Layout.fragment_gallery, container, false);
-            var image = View.FindViewById<ImageView>(Resource.Id.gallery_imageview);
+            var view = inflater.Inflate(Resource.Layout.fragment_gallery, container, false);
+            var image = view.FindViewById<ImageView>(Resource.Id.gallery_imageview);
 
             image.Click += (object e, System.EventArgs s) =>
             {
@@ -81,7 +81,7 @@ namespace Dorvedor.Droid
                 activity.imageLoader.DisplayImage(this.URL, image, activity.ImageLoaderOptions);
             });
 
-            return View;
+            return view;
         }
     }
 }

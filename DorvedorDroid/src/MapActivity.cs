@@ -395,11 +395,11 @@ namespace Dorvedor.Droid
                 // Before GetItem has ever run, no fragments exist and there is nothing to refresh.
                 if (fragments != null && fragments.Count > 0)
                 {
-                    var item_0 = ((FragmentActivity)activity).SupportFragmentManager.FindFragmentByTag(makeFragmentName(Resource.Id.pager, 0));
+                    var item_0 = activity.SupportFragmentManager.FindFragmentByTag(makeFragmentName(Resource.Id.pager, 0));
                     item_0.FragmentManager.BeginTransaction().Detach(item_0).Attach(item_0).Commit();
-                    var item_1 = ((FragmentActivity)activity).SupportFragmentManager.FindFragmentByTag(makeFragmentName(Resource.Id.pager, 1));
+                    var item_1 = activity.SupportFragmentManager.FindFragmentByTag(makeFragmentName(Resource.Id.pager, 1));
                     item_1.FragmentManager.BeginTransaction().Detach(item_1).Attach(item_1).Commit();
-                    var item_2 = ((FragmentActivity)activity).SupportFragmentManager.FindFragmentByTag(makeFragmentName(Resource.Id.pager, 2));
+                    var item_2 = activity.SupportFragmentManager.FindFragmentByTag(makeFragmentName(Resource.Id.pager, 2));
                     item_2.FragmentManager.BeginTransaction().Detach(item_2).Attach(item_2).Commit();
                 }
             }
@@ -464,14 +464,14 @@ namespace Dorvedor.Droid
         #endregion
         void AnimationConfig()
         {
-            Animation in1 = new AlphaAnimation(0.0f, 1.0f);
-            in1.Interpolator = new DecelerateInterpolator();
-            in1.Duration = 1000;
+            Animation fadeIn = new AlphaAnimation(0.0f, 1.0f);
+            fadeIn.Interpolator = new DecelerateInterpolator();
+            fadeIn.Duration = 1000;
 
-            Animation out1 = new AlphaAnimation(1.0f, 0.0f);
-            out1.Interpolator = new AccelerateInterpolator();
-            out1.StartOffset = 1000;
-            out1.Duration = 1000;
+            Animation fadeOut = new AlphaAnimation(1.0f, 0.0f);
+            fadeOut.Interpolator = new AccelerateInterpolator();
+            fadeOut.StartOffset = 1000;
+            fadeOut.Duration = 1000;
         }
 
         void SearchConfig()
@@ -631,22 +631,21 @@ namespace Dorvedor.Droid
             {
                 IEnumerable<Xamarin.Essentials.Location> locations =
                 await Geocoding.GetLocationsAsync(location);
-                Xamarin.Essentials.Location loc1 = locations?.FirstOrDefault();
+                Xamarin.Essentials.Location firstLocation = locations?.FirstOrDefault();
 
-                if (loc1 != null)
+                if (firstLocation != null)
                 {
                     Geocoder geo = new Geocoder(this);
-                    IList<Android.Locations.Address> addresses = await Task.Run(() => geo.GetFromLocation(loc1.Latitude, loc1.Longitude, 4));
+                    IList<Android.Locations.Address> addresses = await Task.Run(() => geo.GetFromLocation(firstLocation.Latitude, firstLocation.Longitude, 4));
                     LatLngBounds.Builder builder = new LatLngBounds.Builder();
 
-                    foreach (var loc in addresses)
+                    foreach (var address in addresses)
                     {
-                        builder.Include(new LatLng(loc.Latitude, loc.Longitude));
+                        builder.Include(new LatLng(address.Latitude, address.Longitude));
                     }
                     LatLngBounds bounds = builder.Build();
                     // The bounds are fitted into the map's own size, with 5 px padding.
-                    CameraUpdate cu = CameraUpdateFactory.NewLatLngBounds(bounds, 5);
-                    Map.AnimateCamera(cu);
+                    Map.AnimateCamera(CameraUpdateFactory.NewLatLngBounds(bounds, 5));
                 }
                 else
                 {
@@ -700,9 +699,9 @@ namespace Dorvedor.Droid
 
             Map.MapClick += Map_MapClick;
 
-            LatLng rl = new LatLng(57.5594688, -97.7006298);
+            LatLng position = new LatLng(57.5594688, -97.7006298);
             // Zoom 0 is the widest view.
-            MoveCamera(rl, 0);
+            MoveCamera(position, 0);
         }
 
         private void Map_MapClick(object sender, GoogleMap.MapClickEventArgs e)
@@ -722,20 +721,20 @@ namespace Dorvedor.Droid
             Map.AnimateCamera(CameraUpdateFactory.NewLatLngZoom(position, 12));
 
             var colorAccent = Android.Support.V4.Content.ContextCompat.GetColor(this, Resource.Color.ColorAccentMarkerCircleStroke);
-            var nikicolor = new Android.Graphics.Color(colorAccent);
+            var strokeColor = new Android.Graphics.Color(colorAccent);
             // The radius is in metres, so the circle covers 5 km around the tapped point.
             // ResizeMarker uses the same radius.
             MapCircle = Map.AddCircle(new CircleOptions()
                 .InvokeCenter(position)
                 .InvokeRadius(5000d)
-                .InvokeStrokeColor((int)nikicolor)
+                .InvokeStrokeColor((int)strokeColor)
                 .InvokeStrokeWidth(4)
                 .InvokeFillColor((int)Color.Transparent));
 
             Bitmap _imagenFromDraw = BitmapFactory.DecodeResource(this.Resources, Resource.Drawable.MapPinAttributes);
             // 30 dp is the normal pin size. ConvertDpToPixel scales it to the screen density.
             Bitmap resized = Bitmap.CreateScaledBitmap(_imagenFromDraw, Functions.ConvertDpToPixel(30, this), Functions.ConvertDpToPixel(30, this), false);
-            BitmapDescriptor m = BitmapDescriptorFactory.FromBitmap(resized);
+            BitmapDescriptor icon = BitmapDescriptorFactory.FromBitmap(resized);
 
 
             MarkerOptions markerOpt = new MarkerOptions();
@@ -743,7 +742,7 @@ namespace Dorvedor.Droid
             // This title is reserved. GoToMarkerProperties uses it to tell the tapped-point pin
             // from property pins.
             markerOpt.SetTitle("custom_marker");
-            markerOpt.SetIcon(m);
+            markerOpt.SetIcon(icon);
 
             CustomLocationMarker = Map.AddMarker(markerOpt);
 
@@ -776,9 +775,9 @@ namespace Dorvedor.Droid
                     resized = Bitmap.CreateScaledBitmap(_imagenFromDraw, Functions.ConvertDpToPixel(50, this), Functions.ConvertDpToPixel(50, this), false);
                 else
                     resized = Bitmap.CreateScaledBitmap(_imagenFromDraw, Functions.ConvertDpToPixel(30, this), Functions.ConvertDpToPixel(30, this), false);
-                BitmapDescriptor m = BitmapDescriptorFactory.FromBitmap(resized);
+                BitmapDescriptor icon = BitmapDescriptorFactory.FromBitmap(resized);
 
-                item.Value.SetIcon(m);
+                item.Value.SetIcon(icon);
             }
         }
         /// <summary>
@@ -793,9 +792,9 @@ namespace Dorvedor.Droid
                 var drawableId = LoginPreferences.GetPropertySeen(item.Value.Title) ? Resource.Drawable.MapPinIconVisited : Resource.Drawable.MapPinIcon;
                 Bitmap _imagenFromDraw = BitmapFactory.DecodeResource(this.Resources, drawableId);
                 Bitmap resized = Bitmap.CreateScaledBitmap(_imagenFromDraw, Functions.ConvertDpToPixel(30, this), Functions.ConvertDpToPixel(30, this), false);
-                BitmapDescriptor m = BitmapDescriptorFactory.FromBitmap(resized);
+                BitmapDescriptor icon = BitmapDescriptorFactory.FromBitmap(resized);
 
-                item.Value.SetIcon(m);
+                item.Value.SetIcon(icon);
             }
         }
 
@@ -808,8 +807,8 @@ namespace Dorvedor.Droid
             //Create Marker
             Bitmap _imagenFromDraw = BitmapFactory.DecodeResource(this.Resources, Resource.Drawable.MapPinIconVisited);
             Bitmap resized = Bitmap.CreateScaledBitmap(_imagenFromDraw, Functions.ConvertDpToPixel(30, this), Functions.ConvertDpToPixel(30, this), false);
-            BitmapDescriptor m = BitmapDescriptorFactory.FromBitmap(resized);
-            marker.SetIcon(m);
+            BitmapDescriptor icon = BitmapDescriptorFactory.FromBitmap(resized);
+            marker.SetIcon(icon);
 
             LoginPreferences.SetPropertySeen(marker.Title);
         }
@@ -821,33 +820,33 @@ namespace Dorvedor.Droid
         /// </summary>
         private Marker AddMarker(string title, LatLng location, bool myLocation = false, string tag = "")
         {
-            Marker mloc = null;
+            Marker marker = null;
             if ((myLocation && MyLocationMarker == null) || !myLocation)
             {
                 var propertyDrawable = LoginPreferences.GetPropertySeen(title) ? Resource.Drawable.MapPinIconVisited : Resource.Drawable.MapPinIcon;
                 var drawable = myLocation ? (Resource.Drawable.MapPinConfigVisited) : propertyDrawable;
                 Bitmap _imagenFromDraw = BitmapFactory.DecodeResource(this.Resources, drawable);
                 Bitmap resized = Bitmap.CreateScaledBitmap(_imagenFromDraw, Functions.ConvertDpToPixel(30, this), Functions.ConvertDpToPixel(30, this), false);
-                BitmapDescriptor m = BitmapDescriptorFactory.FromBitmap(resized);
+                BitmapDescriptor icon = BitmapDescriptorFactory.FromBitmap(resized);
 
 
                 MarkerOptions markerOpt = new MarkerOptions();
                 markerOpt.SetPosition(location);
                 markerOpt.SetTitle(title);
-                markerOpt.SetIcon(m);
+                markerOpt.SetIcon(icon);
 
-                mloc = Map.AddMarker(markerOpt);
+                marker = Map.AddMarker(markerOpt);
 
                 if (!string.IsNullOrEmpty(tag))
-                    mloc.Tag = tag;
+                    marker.Tag = tag;
             }
             else if (myLocation && MyLocationMarker != null)
             {
-                mloc = MyLocationMarker;
-                mloc.Position = location;
+                marker = MyLocationMarker;
+                marker.Position = location;
             }
 
-            return mloc;
+            return marker;
         }
 
         void Map_MarkerClick(object sender, GoogleMap.MarkerClickEventArgs markerClickEventArgs)
@@ -856,8 +855,7 @@ namespace Dorvedor.Droid
             // window.
             markerClickEventArgs.Handled = true;
 
-            var marker = markerClickEventArgs.Marker;
-            GoToMarkerProperties(marker);
+            GoToMarkerProperties(markerClickEventArgs.Marker);
         }
 
         private void GoToMarkerProperties(Marker marker)
@@ -937,12 +935,12 @@ namespace Dorvedor.Droid
                     
                     if (location != null)
                     {
-                        LatLng rl = new LatLng(location.Latitude, location.Longitude);
+                        LatLng position = new LatLng(location.Latitude, location.Longitude);
                         if (moveCamera)
-                            MoveCamera(rl, 15);
+                            MoveCamera(position, 15);
                         // The pin is reused once it exists, so repeated taps do not stack location
                         // pins.
-                        MyLocationMarker = AddMarker("My location", rl, true);
+                        MyLocationMarker = AddMarker("My location", position, true);
                     }
                 }
                 catch (Exception)
@@ -961,8 +959,7 @@ namespace Dorvedor.Droid
             if (MarkersDic.ContainsKey(ID) && MarkersDic[ID].Visible)
             {
                 drawerLayout.CloseDrawer((int)GravityFlags.Right);
-                var marker = MarkersDic[ID];
-                GoToMarkerProperties(marker);
+                GoToMarkerProperties(MarkersDic[ID]);
             }
             else
             {
@@ -992,8 +989,8 @@ namespace Dorvedor.Droid
                             MarkersDic[item.ID].Visible = true;
                             continue;
                         }
-                        LatLng inboxLocation = new LatLng(item.Location.Latitude, item.Location.Longitude);
-                        var marker = AddMarker(item.ID, inboxLocation, tag: item.ID);
+                        LatLng propertyLocation = new LatLng(item.Location.Latitude, item.Location.Longitude);
+                        var marker = AddMarker(item.ID, propertyLocation, tag: item.ID);
                         if (marker != null)
                             MarkersDic.Add(item.ID, marker);
                     }

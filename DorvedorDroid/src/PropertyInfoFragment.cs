@@ -77,7 +77,7 @@ namespace Dorvedor.Droid
                     // Horizontal Cards
                     activity.RunOnUiThread(delegate
                     {
-                        ViewPager vr = null;
+                        ViewPager shownPager = null;
 
                         viewPager = view.FindViewById<ViewPager>(Resource.Id.viewpager);
 
@@ -91,7 +91,7 @@ namespace Dorvedor.Droid
                             viewPager2.Visibility = ViewStates.Visible;
                             viewPager.Visibility = ViewStates.Gone;
                             viewPager = null;
-                            vr = viewPager2;
+                            shownPager = viewPager2;
                             CurrentViewPager = viewPager2;
                         }
                         else
@@ -99,7 +99,7 @@ namespace Dorvedor.Droid
                             viewPager.Visibility = ViewStates.Visible;
                             viewPager2.Visibility = ViewStates.Gone;
                             viewPager2 = null;
-                            vr = viewPager;
+                            shownPager = viewPager;
                             CurrentViewPager = viewPager;
                         }
 
@@ -107,7 +107,7 @@ namespace Dorvedor.Droid
                         // manager.
                         var adapter = new SmallGalleryAdapter(activity, Photos, this);
 
-                        vr.Adapter = adapter;
+                        shownPager.Adapter = adapter;
                     });
 
                     CardView nextCardView = view.FindViewById<CardView>(Resource.Id.NextCardView);
@@ -237,19 +237,19 @@ namespace Dorvedor.Droid
             activity.RunOnUiThread(() =>
             {
                 activity.InitImageLoader(false, Resource.Mipmap.icon);
-                activity.imageLoader.LoadImage(URL, new listenerr(image));
+                activity.imageLoader.LoadImage(URL, new ImageViewLoadingListener(image));
             });
 
             return view;
         }
 
-        public class listenerr :
+        public class ImageViewLoadingListener :
             Java.Lang.Object, UniversalImageLoader.Core.Listener.IImageLoadingListener
         {
             private ImageView imageView { get; set; }
-            public listenerr(ImageView vv)
+            public ImageViewLoadingListener(ImageView target)
             {
-                imageView = vv;
+                imageView = target;
             }
             public void OnLoadingCancelled(string imageUri, View view)
             {

@@ -150,9 +150,9 @@ namespace Dorvedor.Droid
             var principalView = (LinearLayout)card.Parent;
             var savedConfigs = principalView.FindViewById<TextView>(Resource.Id.addressOrderNumber).Text;
 
-            var serializedConfig = JsonConvert.DeserializeObject<FilterRuntimeSavedConfigs>(savedConfigs);
-            var category = serializedConfig.Category;
-            var filterPosition = serializedConfig.Filter;
+            var config = JsonConvert.DeserializeObject<FilterRuntimeSavedConfigs>(savedConfigs);
+            var category = config.Category;
+            var filterPosition = config.Filter;
             // A fresh config is built only to reach the category's views and its MultipleSelect
             // flag; its ActiveItem lists are not used here.
             var filters = GetFilterConfig();
@@ -534,9 +534,9 @@ namespace Dorvedor.Droid
             foreach (var item in dic)
             {
                 var list = new List<bool>();
-                foreach (var item2 in item.Value)
+                foreach (var isActive in item.Value)
                 {
-                    list.Add(item2);
+                    list.Add(isActive);
                 }
                 resultObject.Add(item.Key, list);
             }
