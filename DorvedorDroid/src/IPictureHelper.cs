@@ -3,7 +3,7 @@ namespace Dorvedor.Droid
     public interface IPictureHelper
     {
         /// <summary>
-        /// Receives the result when more than one picture is chosen at once.
+        /// Receives the pictures chosen from the album, one or more.
         /// </summary>
         void OnPictureChosenMultiple(System.Collections.Generic.List<ImagePickerCallback> images);
         /// <summary>

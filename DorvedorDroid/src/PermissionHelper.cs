@@ -65,9 +65,7 @@ namespace Dorvedor.Droid
 		}
 		public static bool GrantedPermission(BaseActivity activity, string permission)
 		{
-            // Both sides are cast to int so the compat result can be compared with the Permission
-            // enum.
-            return (int)(ContextCompat.CheckSelfPermission(activity, permission))==(int)(Permission.Granted);
+            return ContextCompat.CheckSelfPermission(activity, permission) == Permission.Granted;
         }
 	}
 }

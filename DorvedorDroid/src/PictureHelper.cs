@@ -107,11 +107,9 @@ namespace Dorvedor.Droid
 		/// Reads the whole file into memory. Base64 output is about 4/3 of the byte count, for
 		/// example 300 KB becomes about 400 KB of text.
 		/// </summary>
-		public static async Task<string> GetBase64File(MediaFile filePath)
+		public static async Task<string> GetBase64File(MediaFile file)
 		{
-            var sourcePath = filePath.Path;
-
-            byte[] bytes = System.IO.File.ReadAllBytes(sourcePath);
+            byte[] bytes = System.IO.File.ReadAllBytes(file.Path);
 
             return System.Convert.ToBase64String(bytes);
 
@@ -154,13 +152,13 @@ namespace Dorvedor.Droid
 
                     // Files over 1048576 bytes (1 MiB) are re-encoded at JPEG quality 30, smaller
                     // ones at 70. A 2 MB photo gets 30 and an 800 KB one gets 70.
-                    var pictureReducer = new FileInfo(imgPath).Length > 1048576 ? 30 : 70;
+                    var quality = new FileInfo(imgPath).Length > 1048576 ? 30 : 70;
                     byte[] bitmapData;
                     using (var stream = new MemoryStream())
                     {
                         // The output is always JPEG, whatever the source format. Path keeps the
                         // original file name, so its extension can differ from the encoded data.
-                        resizedBitmap.Compress(Bitmap.CompressFormat.Jpeg, pictureReducer, stream);
+                        resizedBitmap.Compress(Bitmap.CompressFormat.Jpeg, quality, stream);
                         bitmapData = stream.ToArray();
                     }
                     // Both bitmaps are released at once, so several large photos don't pile up in

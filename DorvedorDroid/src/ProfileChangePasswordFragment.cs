@@ -13,7 +13,7 @@ using Newtonsoft.Json;
 namespace Dorvedor.Droid
 {
     /// <summary>
-    /// Signup step that collects a new password and its confirmation. The view model reports back
+    /// Profile edit page that collects a new password and its confirmation. The view model reports back
     /// through the IViewListener methods below.
     /// </summary>
     public class ProfileChangePasswordFragment : Fragment, ISignupFragment, ProfileViewModel.IViewListener

@@ -23,7 +23,7 @@ namespace Dorvedor.Droid
         string jsonComplete { get; set; }
         ProfileItem info { get; set; }
 
-        Dictionary<ProfileField, Type> indicators;
+        Dictionary<ProfileField, Type> fieldFragments;
 
         protected override void OnCreate(Bundle savedInstanceState)
         {
@@ -33,7 +33,7 @@ namespace Dorvedor.Droid
 
             // Maps each editable field to the fragment that edits it. Several fields share
             // SignUp1Fragment, and a field missing from this map shows no fragment.
-            indicators = new Dictionary<ProfileField, Type>()
+            fieldFragments = new Dictionary<ProfileField, Type>()
             {
                 {ProfileField.MobilePhone, typeof(SignUp4Fragment)},
                 {ProfileField.Password, typeof(ProfileChangePasswordFragment)},
@@ -56,11 +56,11 @@ namespace Dorvedor.Droid
             jsonComplete = this.Intent.GetStringExtra("JSON_COMPLETE");
             info = Newtonsoft.Json.JsonConvert.DeserializeObject<ProfileItem>(json);
 
-            if (indicators.ContainsKey(info.ProfileField))
+            if (fieldFragments.ContainsKey(info.ProfileField))
             {
                 // The fragment tag is the field's numeric enum value, and the save handler uses
                 // the same tag to find it.
-                SwitchFragment(((int)info.ProfileField).ToString(), indicators[info.ProfileField]);
+                SwitchFragment(((int)info.ProfileField).ToString(), fieldFragments[info.ProfileField]);
             }
 
             var saveBtn = FindViewById<TextView>(Resource.Id.saveBtn);

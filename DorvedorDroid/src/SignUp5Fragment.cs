@@ -78,9 +78,7 @@ namespace Dorvedor.Droid
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
             activity = activity ?? (BaseActivity)Activity;
-            // The cast selects the IViewListener constructor overload, because this class
-            // implements more than one listener interface the view model accepts.
-            ViewModel = new ProfileViewModel((ProfileViewModel.IViewListener)this)
+            ViewModel = new ProfileViewModel(this)
             {
                 TokenListener = activity.TokenListener
             };

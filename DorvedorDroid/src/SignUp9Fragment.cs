@@ -137,23 +137,23 @@ namespace Dorvedor.Droid
 
             if (ProfileInfo != null && ProfileInfo.References != null && ProfileInfo.References.Count > 0)
             {
-                var fmr = ProfileInfo.References[0];
+                var firstReference = ProfileInfo.References[0];
                 // A single stored reference leaves the second one empty, with the stored no-value
                 // code "0", so its flag stays the default.
-                var smr = ProfileInfo.References.Count > 1 ? ProfileInfo.References[1] : new ReferencesInfo { PhoneCode = "0" };
+                var secondReference = ProfileInfo.References.Count > 1 ? ProfileInfo.References[1] : new ReferencesInfo { PhoneCode = "0" };
 
                 // A stored "0" counts as no value, so the field shows empty rather than a literal
                 // zero.
-                PhoneEditText.Text = (string.IsNullOrEmpty(fmr.Phone) || fmr.Phone == "0") ? "" : fmr.Phone;
+                PhoneEditText.Text = (string.IsNullOrEmpty(firstReference.Phone) || firstReference.Phone == "0") ? "" : firstReference.Phone;
                 // The code is shown with a leading "+", and that text is what ValidateFields sends
                 // back as PhoneCode, so the "+" travels with it.
-                PhoneCodeTextView.Text = (string.IsNullOrEmpty(fmr.PhoneCode) || fmr.PhoneCode == "0") ? "" : ("+" + fmr.PhoneCode);
-                Phone2EditText.Text = (string.IsNullOrEmpty(smr.Phone) || smr.Phone == "0") ? "" : smr.Phone;
-                PhoneCode2TextView.Text = (string.IsNullOrEmpty(smr.PhoneCode) || smr.PhoneCode == "0") ? "" : ("+" + smr.PhoneCode);
+                PhoneCodeTextView.Text = (string.IsNullOrEmpty(firstReference.PhoneCode) || firstReference.PhoneCode == "0") ? "" : ("+" + firstReference.PhoneCode);
+                Phone2EditText.Text = (string.IsNullOrEmpty(secondReference.Phone) || secondReference.Phone == "0") ? "" : secondReference.Phone;
+                PhoneCode2TextView.Text = (string.IsNullOrEmpty(secondReference.PhoneCode) || secondReference.PhoneCode == "0") ? "" : ("+" + secondReference.PhoneCode);
 
                 // The lookup gets the raw stored code, without the "+" added for display.
-                CountryInfo CountryOne = ViewModel.GetCountryByPhoneCode(fmr.PhoneCode);
-                CountryInfo CountryTwo = ViewModel.GetCountryByPhoneCode(smr.PhoneCode);
+                CountryInfo CountryOne = ViewModel.GetCountryByPhoneCode(firstReference.PhoneCode);
+                CountryInfo CountryTwo = ViewModel.GetCountryByPhoneCode(secondReference.PhoneCode);
 
                 // The flag is taken from the match only when it carries a dialing code; otherwise
                 // the default ISO code stays.
@@ -169,10 +169,10 @@ namespace Dorvedor.Droid
 
                 // Names and relationships are copied as stored, with no "0" or empty handling,
                 // unlike the phone fields.
-                FullNameEditText.Text = fmr.FullName;
-                FullName2EditText.Text = smr.FullName;
-                RelationshipEditText.Text = fmr.Relationship;
-                Relationship2EditText.Text = smr.Relationship;
+                FullNameEditText.Text = firstReference.FullName;
+                FullName2EditText.Text = secondReference.FullName;
+                RelationshipEditText.Text = firstReference.Relationship;
+                Relationship2EditText.Text = secondReference.Relationship;
             }
 
             // The flag and its arrow share one handler, so tapping either opens the same picker;
@@ -210,8 +210,7 @@ namespace Dorvedor.Droid
         /// </summary>
         public void RelationshipDialog(EditText edittext)
         {
-            LayoutInflater layoutInflater = (LayoutInflater)activity.LayoutInflater;
-            View customView = layoutInflater.Inflate(Resource.Layout.dialog_select_view_item_lastname, null);
+            View customView = activity.LayoutInflater.Inflate(Resource.Layout.dialog_select_view_item_lastname, null);
 
             Android.App.AlertDialog alertDialog;
 
@@ -232,9 +231,7 @@ namespace Dorvedor.Droid
             // once.
             DeleteDialogListView.ItemClick += (s, e) =>
             {
-                int position = e.Position;
-
-                edittext.Text = items[position];
+                edittext.Text = items[e.Position];
 
                 alertDialog.Hide();
                 alertDialog.Dismiss();

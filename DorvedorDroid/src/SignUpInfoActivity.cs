@@ -353,10 +353,10 @@ namespace Dorvedor.Droid {
         public void ProgramDialog()
         {
             Android.App.AlertDialog alertDialog;
-            View dialogBuilder = activity.LayoutInflater.Inflate(Resource.Layout.dialog_programs, null);
+            View dialogView = activity.LayoutInflater.Inflate(Resource.Layout.dialog_programs, null);
             using (Android.App.AlertDialog.Builder builder = new Android.App.AlertDialog.Builder(activity))
             {
-                builder.SetView(dialogBuilder);
+                builder.SetView(dialogView);
 
                 alertDialog = builder.Create();
             }
@@ -365,15 +365,13 @@ namespace Dorvedor.Droid {
 
             ArrayAdapter<string> adapter = new ArrayAdapter<string>(activity, Android.Resource.Layout.SimpleListItem1, items);
 
-            ListView programList = dialogBuilder.FindViewById<ListView>(Resource.Id.ProgramListView);
+            ListView programList = dialogView.FindViewById<ListView>(Resource.Id.ProgramListView);
             programList.Adapter = adapter;
 
             // Choosing an item copies it into the program field and closes the dialog.
             programList.ItemClick += (s, e) =>
            {
-               int position = e.Position;
-
-               ProgramEditText.Text = items[position];
+               ProgramEditText.Text = items[e.Position];
                alertDialog.Hide();
                alertDialog.Dismiss();
                alertDialog.Cancel();
@@ -384,9 +382,9 @@ namespace Dorvedor.Droid {
 
         private void OnClickDateEditText()
         {
-            var data = SelectedDateTime;
+            var date = SelectedDateTime;
             // DatePickerDialog months are zero-based, so March (Month 3) is passed as 2.
-            var dateDialog = new DatePickerDialog(activity, OnDateSet, data.Year, data.Month - 1, data.Day);
+            var dateDialog = new DatePickerDialog(activity, OnDateSet, date.Year, date.Month - 1, date.Day);
             dateDialog.Show();
         }
 
@@ -412,8 +410,7 @@ namespace Dorvedor.Droid {
                 return;
             }
 
-            var vm = await ViewModel.ValidateAndSendStep1(University, Program, Nationality, Budget, SelectedDateTime);
-            CanContinue = vm;
+            CanContinue = await ViewModel.ValidateAndSendStep1(University, Program, Nationality, Budget, SelectedDateTime);
         }
 
         public void OnFail(string message)
@@ -479,8 +476,7 @@ namespace Dorvedor.Droid {
 
         public async Task ValidateFields()
         {
-            var vm = await ViewModel.ValidateAndSendStep2(BioEditText.Text);
-            CanContinue = vm;
+            CanContinue = await ViewModel.ValidateAndSendStep2(BioEditText.Text);
         }
 
         public void OnFail(string message)
@@ -557,15 +553,15 @@ namespace Dorvedor.Droid {
 
         private void OnClickDateEditText(bool arrival)
         {
-            var data = arrival ? SelectedArrivalDateTime : SelectedDepartureDateTime;
+            var date = arrival ? SelectedArrivalDateTime : SelectedDepartureDateTime;
             DatePickerDialog dateDialog = null;
             if (arrival)
             {
-                dateDialog = new DatePickerDialog(activity, OnArrivalDateSet, data.Year, data.Month - 1, data.Day);
+                dateDialog = new DatePickerDialog(activity, OnArrivalDateSet, date.Year, date.Month - 1, date.Day);
             }
             else
             {
-                dateDialog = new DatePickerDialog(activity, OnDepartureDateSet, data.Year, data.Month - 1, data.Day);
+                dateDialog = new DatePickerDialog(activity, OnDepartureDateSet, date.Year, date.Month - 1, date.Day);
 
             }
             dateDialog.Show();
@@ -626,8 +622,7 @@ namespace Dorvedor.Droid {
                 return;
             }
 
-            var vm = await ViewModel.ValidateAndSendStep3(SelectedArrivalDateTime, SelectedDepartureDateTime);
-            CanContinue = vm;
+            CanContinue = await ViewModel.ValidateAndSendStep3(SelectedArrivalDateTime, SelectedDepartureDateTime);
         }
 
         public void OnFail(string message)
@@ -746,8 +741,7 @@ namespace Dorvedor.Droid {
 
         public async Task ValidateFields()
         {
-            var vm = await ViewModel.ValidateAndSendStep4(PhoneCodeTextView.Text, PhoneEditText.Text);
-            CanContinue = vm;
+            CanContinue = await ViewModel.ValidateAndSendStep4(PhoneCodeTextView.Text, PhoneEditText.Text);
         }
 
         public void OnFail(string message)
@@ -766,18 +760,18 @@ namespace Dorvedor.Droid {
         }
 
         /// <summary>
-        /// -1 is Android's RESULT_OK. The picked country arrives as JSON under "COUNTRY_JSON", and
-        /// its dialing code and flag replace the current ones.
+        /// The picked country arrives as JSON under "COUNTRY_JSON", and its dialing code and flag
+        /// replace the current ones.
         /// </summary>
         public override void OnActivityResult(int requestCode, int resultCode, Intent data)
         {
-            if(resultCode == -1 && requestCode == INTENT_COUNTRY_ACTIVITY)
+            if(resultCode == (int)Result.Ok && requestCode == INTENT_COUNTRY_ACTIVITY)
             {
                 var json = data.GetStringExtra("COUNTRY_JSON");
-                var vm = JsonConvert.DeserializeObject<CountryInfo>(json);
+                var country = JsonConvert.DeserializeObject<CountryInfo>(json);
 
-                PhoneCodeTextView.Text = $"+{vm.dialing_code}";
-                activity.imageLoader.DisplayImage($"{FlagBaseURL}{vm.a2_iso}.png", FlagImageView, activity.ImageLoaderOptions);
+                PhoneCodeTextView.Text = $"+{country.dialing_code}";
+                activity.imageLoader.DisplayImage($"{FlagBaseURL}{country.a2_iso}.png", FlagImageView, activity.ImageLoaderOptions);
 
             }
         }
