@@ -150,8 +150,7 @@ namespace Dorvedor.Droid
 
         void Adapter_ItemClick(object sender, RecyclerClickEventArgs e)
         {
-            var position = e.Position;
-            var item = ViewModel.Items[position];
+            var item = ViewModel.Items[e.Position];
 
             // Copies the application's contract data onto PropertyInfo, because ApplyActivity gets
             // only the serialized PropertyInfo and these extras.

@@ -127,10 +127,9 @@ namespace Dorvedor.Droid
 
             ViewHolder.NameTextView.Text = property.NameAndAge;
             ViewHolder.StatusTextView.Text = viewModel.GetStatusDescription(item.Status);
-            var ProfileImageView = ViewHolder.ProfileImageView;
 
             activity.InitImageLoader();
-            activity.imageLoader.DisplayImage(property.LandlordPic, ProfileImageView, activity.ImageLoaderOptions);
+            activity.imageLoader.DisplayImage(property.LandlordPic, ViewHolder.ProfileImageView, activity.ImageLoaderOptions);
         }
 
         public override int ItemCount => viewModel.Items.Count;

@@ -53,8 +53,8 @@ namespace Dorvedor.Droid
 
             this.ToolbarTitle("Application");
 
-            // A missing or unparsable extra leaves PropertyInfo null; the else branch below only
-            // shows a message, while later handlers still use it.
+            // A missing or unparsable extra throws here; an empty one leaves PropertyInfo null, and
+            // the else branch below only shows a message, while later handlers still use it.
             this.PropertyInfo = JsonConvert.DeserializeObject<PropertyItem>(this.Intent.GetStringExtra("PROPERTY_INFO"));
             this.FromApplications = this.Intent.GetBooleanExtra("FROM_APPLICATIONS", false);
 
@@ -74,7 +74,7 @@ namespace Dorvedor.Droid
             // New application: dates come from the user's profile in the background and the card
             // goes on to the contract summary.
             if (!FromApplications) {
-                RegisterCardView.Click += PreFillContract_Click1;
+                RegisterCardView.Click += PreFillContract_Click;
 
                 DatesFromProfile();
             }
@@ -140,8 +140,7 @@ namespace Dorvedor.Droid
             if (PropertyInfo != null)
             {
                 FindViewById<TextView>(Resource.Id.landLordName).Text = PropertyInfo.NameAndAge;
-                var propertyAddress = FindViewById<TextView>(Resource.Id.propertyAddress);
-                propertyAddress.Text = PropertyInfo.Address;
+                FindViewById<TextView>(Resource.Id.propertyAddress).Text = PropertyInfo.Address;
 
                 FindViewById<TextView>(Resource.Id.property_price).Text = "$ " + Functions.NumberFormat(PropertyInfo.Budget.ToString()) + " CAD";
                 FindViewById<TextView>(Resource.Id.property_type).Text = PropertyInfo.Type;
@@ -206,7 +205,7 @@ namespace Dorvedor.Droid
                 // Not awaited: the dates fill in whenever the profile loads, and SetDates marshals
                 // to the UI thread. Exceptions inside the task are not caught by the surrounding
                 // catch.
-                var Task = System.Threading.Tasks.Task.Run(async () =>
+                Task.Run(async () =>
                 {
                     await ProfileViewModel.ExecuteLoadItemsCommand();
                     var UserProfileInfo = ProfileViewModel.ProfileInfo;
@@ -235,7 +234,7 @@ namespace Dorvedor.Droid
             });
         }
 
-        private void PreFillContract_Click1(object sender, EventArgs e)
+        private void PreFillContract_Click(object sender, EventArgs e)
         {
             // Whole months plus leftover days; 15 Jan to 15 Mar gives 2 months 0 days, 15 Jan to
             // 20 Mar gives 2 months 5 days and is rejected.
@@ -340,7 +339,7 @@ namespace Dorvedor.Droid
             // The departure must be at least one month after arrival: arrival 10 Feb, picked 5 Mar
             // gives -5 days and is rejected.
             var dateDiff = (e.Date - SelectedArrivalDateTime.AddMonths(1));
-            var dateDiff2 = DateTimeSpan.CompareDates(SelectedArrivalDateTime, e.Date);
+            var dateSpan = DateTimeSpan.CompareDates(SelectedArrivalDateTime, e.Date);
 
             if (dateDiff.Days < 0)
             {
@@ -348,7 +347,7 @@ namespace Dorvedor.Droid
                 return;
             }
 
-            if (dateDiff2.Months < 1 || dateDiff2.Days != 0)
+            if (dateSpan.Months < 1 || dateSpan.Days != 0)
             {
                 this.SnackMessage("Only full months can be selected", true, "Close");
                 return;

@@ -30,11 +30,11 @@ namespace Dorvedor.Droid
 
             ToolbarTitle("Application");
 
-            var TerminationMessage = this.Intent.GetBooleanExtra("PENALTY", false);
+            var penalty = this.Intent.GetBooleanExtra("PENALTY", false);
 
             // Exactly one of the two layouts is visible, so each branch hides the other one
             // explicitly.
-            if (TerminationMessage)
+            if (penalty)
             {
                 FindViewById<LinearLayout>(Resource.Id.PenaltyLayout).Visibility = ViewStates.Visible;
                 FindViewById<LinearLayout>(Resource.Id.CancellationLayout).Visibility = ViewStates.Gone;

@@ -59,8 +59,8 @@ namespace Dorvedor.Droid
 
             var LandLordInfo = this.Intent.GetStringExtra("LANDLORD_INFO");
 
-            // A missing or invalid "LANDLORD_INFO" extra leaves ModelLandLord null and the name
-            // and photo lines below throw.
+            // A missing or invalid "LANDLORD_INFO" extra throws here; an empty one leaves
+            // ModelLandLord null and the name and photo lines below throw.
             var ModelLandLord = JsonConvert.DeserializeObject<LandLord>(LandLordInfo);
 
             recyclerView = FindViewById<RecyclerView>(Resource.Id.recyclerView);
@@ -86,12 +86,12 @@ namespace Dorvedor.Droid
         /// </summary>
         void ChatActivity_Click(object sender, EventArgs e)
         {
-            var Message = FindViewById<TextView>(Resource.Id.MessageTextView);
-            var MessageText = Message.Text;
+            var messageTextView = FindViewById<TextView>(Resource.Id.MessageTextView);
+            var MessageText = messageTextView.Text;
 
             if (!string.IsNullOrEmpty(MessageText))
             {
-                Message.Text = "";
+                messageTextView.Text = "";
 
                 ViewModel.AddMessage(MessageText, UserInfo.pic);
 

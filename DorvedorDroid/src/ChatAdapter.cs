@@ -70,26 +70,26 @@ namespace Dorvedor.Droid
             // True when this item is the last one in a run from the same side, e.g. types S,S,R
             // give false, true, true. Only that item shows the photo and the bubble from the
             // SndMessageTxt view.
-            bool CheckItemList = false;
+            bool lastOfRun = false;
 
-            var countItems = viewModel.Items.Count - 1;
+            var lastIndex = viewModel.Items.Count - 1;
 
-            if (countItems > position)
+            if (lastIndex > position)
             {
                 var nextItem = viewModel.Items[position + 1];
 
                 if(nextItem.Type == Item.Type)
                 {
-                    CheckItemList = false;
+                    lastOfRun = false;
                 }
                 else
                 {
-                    CheckItemList = true;
+                    lastOfRun = true;
                 }
             }
             else
             {
-                CheckItemList = true;
+                lastOfRun = true;
             }
 
             var PhotoLayout = ViewToShow.FindViewById<CardView>(Resource.Id.PhotoLayout);
@@ -97,9 +97,9 @@ namespace Dorvedor.Droid
 
             // Invisible rather than Gone keeps the bubbles of one run aligned under the photo
             // column.
-            PhotoLayout.Visibility = CheckItemList ? ViewStates.Visible : ViewStates.Invisible;
+            PhotoLayout.Visibility = lastOfRun ? ViewStates.Visible : ViewStates.Invisible;
 
-            if (CheckItemList)
+            if (lastOfRun)
             {
                 ItemTextView = ViewToShow.FindViewById<Com.Github.Library.Bubbleview.BubbleTextView>(Resource.Id.SndMessageTxt);
                 ViewToShow.FindViewById<Com.Github.Library.Bubbleview.BubbleTextView>(Resource.Id.RcvMessageTxt).Visibility = ViewStates.Gone;
@@ -113,7 +113,7 @@ namespace Dorvedor.Droid
             ItemTextView.Visibility = ViewStates.Visible;
             ItemTextView.Text = Item.Message;
 
-            if (CheckItemList)
+            if (lastOfRun)
             {
                 var PhotoImageView = ViewToShow.FindViewById<ImageView>(Resource.Id.LandLordPhoto);
 

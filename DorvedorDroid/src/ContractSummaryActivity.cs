@@ -82,8 +82,7 @@ namespace Dorvedor.Droid
             // applied for.
             if (Preview)
             {
-                var DownPaymentCardView = FindViewById<Android.Support.V7.Widget.CardView>(Resource.Id.contractCardView);
-                DownPaymentCardView.Visibility = ViewStates.Gone;
+                FindViewById<Android.Support.V7.Widget.CardView>(Resource.Id.contractCardView).Visibility = ViewStates.Gone;
             }
 
             Loader.Show();

@@ -23,7 +23,7 @@ namespace Dorvedor.Droid
         public static void Confirmation(BaseActivity activity, string Title, Action OkButtonAction, Action CancelButtonAction = null)
         {
             AlertDialog alertDialog;
-            var View = activity.LayoutInflater.Inflate(Resource.Layout.template_dialog_confirmation, null);
+            var dialogView = activity.LayoutInflater.Inflate(Resource.Layout.template_dialog_confirmation, null);
 
             // Disposing the builder after Create does not affect the dialog it already created.
             using (var dialogBuilder = new AlertDialog.Builder(activity, Resource.Style.CustomDialogTheme))
@@ -33,17 +33,17 @@ namespace Dorvedor.Droid
                 // A transparent window background lets the rounded corners of the custom layout
                 // show instead of the default dialog frame.
                 alertDialog.Window.SetBackgroundDrawable(new ColorDrawable(Color.Transparent));
-                alertDialog.SetView(View);
+                alertDialog.SetView(dialogView);
 
                 #region Buttons
 
-                View.FindViewById<TextView>(Resource.Id.AcceptTextView).Click += (object e, EventArgs s) =>
+                dialogView.FindViewById<TextView>(Resource.Id.AcceptTextView).Click += (object e, EventArgs s) =>
                 {
                     OkButtonAction();
                     alertDialog.Cancel();
                 };
 
-                View.FindViewById<TextView>(Resource.Id.CancelTextView).Click += (object e, EventArgs s) =>
+                dialogView.FindViewById<TextView>(Resource.Id.CancelTextView).Click += (object e, EventArgs s) =>
                 {
                     if (CancelButtonAction != null)
                         CancelButtonAction();
@@ -53,7 +53,7 @@ namespace Dorvedor.Droid
 
                 #endregion
 
-                View.FindViewById<TextView>(Resource.Id.TitleTextView).Text = Title;
+                dialogView.FindViewById<TextView>(Resource.Id.TitleTextView).Text = Title;
 
                 alertDialog.Show();
             }

@@ -71,11 +71,9 @@ namespace Dorvedor.Droid
             ViewHolder.RoomsTextView.Text = item.PropertyInfo.Bedrooms.ToString();
             ViewHolder.BathsTextView.Text = item.PropertyInfo.Baths.ToString();
 
-            var ProfileImageView = ViewHolder.ProfileImageView;
-
             // Called on every bind, before the activity's imageLoader is used.
             activity.InitImageLoader();
-            activity.imageLoader.DisplayImage(item.PropertyInfo.LandlordPic, ProfileImageView, activity.ImageLoaderOptions);
+            activity.imageLoader.DisplayImage(item.PropertyInfo.LandlordPic, ViewHolder.ProfileImageView, activity.ImageLoaderOptions);
         }
 
         public override int ItemCount => viewModel.Items.Count;

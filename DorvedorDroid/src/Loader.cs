@@ -23,17 +23,17 @@ namespace Dorvedor.Droid
             darkLayer.SetBackgroundColor(Color.Black);
             // Black at 40% opacity dims the screen without hiding it.
             darkLayer.Alpha = 0.4f;
-            RelativeLayout.LayoutParams darkLayerParams = new RelativeLayout.LayoutParams(RelativeLayout.LayoutParams.MatchParent, RelativeLayout.LayoutParams.MatchParent);
+            RelativeLayout.LayoutParams overlayParams = new RelativeLayout.LayoutParams(RelativeLayout.LayoutParams.MatchParent, RelativeLayout.LayoutParams.MatchParent);
             relativeLayout.AddView(darkLayer);
-            activity.AddContentView(relativeLayout, darkLayerParams);
+            activity.AddContentView(relativeLayout, overlayParams);
 
-            ProgressBar progressBar = new ProgressBar(activity, null, 16843400);
+            ProgressBar progressBar = new ProgressBar(activity, null, Android.Resource.Attribute.ProgressBarStyleSmallInverse);
             progressBar.IndeterminateDrawable.SetColorFilter(Color.DeepPink, PorterDuff.Mode.SrcIn);
             // The spinner is a fixed 70x70 pixels and is not scaled for screen density.
-            RelativeLayout.LayoutParams pregressParams = new RelativeLayout.LayoutParams(70,70);
-            pregressParams.AddRule(LayoutRules.CenterHorizontal);
-            pregressParams.AddRule(LayoutRules.CenterVertical);
-            relativeLayout.AddView(progressBar, pregressParams);
+            RelativeLayout.LayoutParams progressParams = new RelativeLayout.LayoutParams(70,70);
+            progressParams.AddRule(LayoutRules.CenterHorizontal);
+            progressParams.AddRule(LayoutRules.CenterVertical);
+            relativeLayout.AddView(progressBar, progressParams);
             // Stays hidden until Show is called.
             relativeLayout.Visibility = Android.Views.ViewStates.Gone;
             // The empty click handler makes the overlay clickable, so taps do not reach the views

@@ -22,6 +22,11 @@ namespace Android
     /// <summary>The framework's own resources (android.R).</summary>
     public sealed class Resource
     {
+        public static class Attribute
+        {
+            public const int ProgressBarStyleSmallInverse = 16843400;
+        }
+
         public static class Id
         {
             public const int Content = 16908290;
