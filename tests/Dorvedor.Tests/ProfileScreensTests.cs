@@ -30,7 +30,7 @@ namespace Dorvedor.Tests
         }
 
         /// <summary>
-        /// A small PNG for the camera and the gallery to give, as a file of the phone's folder.
+        /// A small PNG for the camera and the gallery to give, as a file in the temp folder.
         /// </summary>
         static string PictureFile()
         {
@@ -89,7 +89,7 @@ namespace Dorvedor.Tests
             var profile = await ServerProfile(email);
             Assert.Equal(("1995/04/23", "bachelors", "UBC", "Mexican", 1500.0, "Quiet student"), ((string)profile["birthdate"], (string)profile["program"],
                 (string)profile["university"], (string)profile["nationality"], (double)profile["budget"], (string)profile["bio"]));
-            Assert.Equal((arrival.ToString("yyyy'/'MM'/'dd"), arrival.AddMonths(2).ToString("yyyy'/'MM'/'dd"), "1", "6045551234"),
+            Assert.Equal((arrival.ToString(Common.Constants.DateFormatWSReceive), arrival.AddMonths(2).ToString(Common.Constants.DateFormatWSReceive), "1", "6045551234"),
                 ((string)profile["desired_date_from"], (string)profile["desired_date_to"], (string)profile["phone_ccode"], (string)profile["phone"]));
             foreach (var url in new[] { profile["pic"], profile["letter"], profile["officialid"], profile["proof"][0] })
                 Assert.Equal(File.ReadAllBytes(picture), await http.GetByteArrayAsync((string)url));

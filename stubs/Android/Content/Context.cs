@@ -1,5 +1,5 @@
 // Stand-in for Android.Content Context and ContextWrapper, Android.Content.PM (PackageManager, PackageInfo, Permission, ScreenOrientation)
-// and Android.Content.Res (Resources, DisplayMetrics) from Mono.Android.
+// Android.Content.Res (Resources), Android.Util (DisplayMetrics) and Android.Views.InputMethods (InputMethodManager) from Mono.Android.
 using System;
 using Android.Content.PM;
 using Android.Content.Res;

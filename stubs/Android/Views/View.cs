@@ -106,7 +106,7 @@ namespace Android.Views
             return id == Id ? this : null;
         }
 
-        /// <summary>An exact width MeasureSpec gives its width; any other spec lets the content take the stand-in screen's width (1080).</summary>
+        /// <summary>An exact width MeasureSpec gives its width; any other spec measures the content 1080 px wide.</summary>
         public void Measure(int widthMeasureSpec, int heightMeasureSpec)
         {
             MeasuredWidth = ((widthMeasureSpec >> 30) & 3) == 1 ? widthMeasureSpec & 0x3fffffff : 1080;
