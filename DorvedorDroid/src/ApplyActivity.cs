@@ -162,11 +162,11 @@ namespace Dorvedor.Droid
 
         private void PayCardView_Click(object sender, EventArgs e)
         {
-            var Intent = new Intent(this, typeof(DownPaymentActivity));
-            Intent.PutExtra("PROPERTY_INFO", JsonConvert.SerializeObject(this.PropertyInfo));
-            Intent.PutExtra("APPLICATION_ID", this.ApplicationId);
-            Intent.SetFlags(ActivityFlags.ReorderToFront | ActivityFlags.ClearTop);
-            this.StartActivityForResult(Intent, INTENT_DOWN_PAYMENT_ACTIVITY);
+            var intent = new Intent(this, typeof(DownPaymentActivity));
+            intent.PutExtra("PROPERTY_INFO", JsonConvert.SerializeObject(this.PropertyInfo));
+            intent.PutExtra("APPLICATION_ID", this.ApplicationId);
+            intent.SetFlags(ActivityFlags.ReorderToFront | ActivityFlags.ClearTop);
+            this.StartActivityForResult(intent, INTENT_DOWN_PAYMENT_ACTIVITY);
         }
 
         private void PreviewCardView_Click(object sender, EventArgs e)

@@ -510,15 +510,15 @@ namespace Dorvedor.Droid
             if (TemporaryFilters == null)
             {
                 var i = 0;
-                var Temporal = new Dictionary<int, List<bool>>();
+                var defaultFilters = new Dictionary<int, List<bool>>();
                 foreach (var filter in filters)
                 {
                     // The default lists are the ActiveItem lists of the config just built, all
                     // false, one list per category keyed by its index.
-                    Temporal.Add(i, filter.ActiveItem);
+                    defaultFilters.Add(i, filter.ActiveItem);
                     i++;
                 }
-                TemporaryFilters = Temporal;
+                TemporaryFilters = defaultFilters;
             }
         }
 
